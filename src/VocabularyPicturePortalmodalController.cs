@@ -1,0 +1,104 @@
+using Project.Common;
+using Project.LightningGame;
+using Project.StudyHome;
+using System.Collections;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+/// <summary>
+/// 【学習画面】VocabularyPicturePortalmodalコントローラー
+/// </summary>
+public class VocabularyPicturePortalmodalController : Envision_PopupController
+{
+    [SerializeField]
+    private Text m_questionNumText;
+    private float m_panelSizeDeltaY = 756;
+    private float m_silentUiPosY = -110f;
+    private bool isPush = false;
+
+    LessonApiData isLessonApiData;
+
+    [SerializeField]
+    private RectTransform m_panelRectTransform;
+
+    void Start()
+    {
+        base.Start();
+
+        //1.Quest開始APIを叩き問題を取得する（問題配列）
+        isLessonApiData = gameObject.AddComponent<LessonApiData>();
+
+
+        //2.仮データ取得用クラス
+        LightningDataManager ldm = transform.gameObject.AddComponent<LightningDataManager>();
+        // The count comes from local data in LightningDataManager, not from the lesson API; if
+        // Init fails, the text keeps its previous value.
+        if (ldm.Init())
+        {   //3.出来たら、問題数ををさんしようする
+            int questionNum = ldm.isQuestions.Count;
+            m_questionNumText.text = string.Format("全{0}問", questionNum); //出題数を表示
+        }
+
+
+        m_subTitleText.text = PlayData.Instance.PlayGameInfo.smallItem.smallItemName; //ミニゲームを決定
+
+        DataRepair(null, null, null, () =>
+        {
+            StartCoroutine(OKAction());
+        }, () =>
+        {
+            CancelAction();
+        });
+    }
+
+    /// <summary>
+    /// OKボタンアクション
+    /// </summary>
+    /// <returns></returns>
+    IEnumerator OKAction()
+    {
+        // isPush is shared with CancelAction, so after either button is pressed the other does
+        // nothing.
+        if (isPush)
+        {
+            yield break;
+        }
+        isPush = true;
+
+        var data = PlayData.Instance.PlayGameInfo;
+        int orgCase = (int)data.isOrgCase;
+        int contentId = data.smallItem.id;
+        yield return isLessonApiData.LessonStart(orgCase, contentId, true);
+
+        // A null response means the start call failed; cancelling goes home, but isPush is already
+        // true, so CancelAction returns straight away and no scene loads.
+        if (isLessonApiData.isOrganizationStartResponse != null)
+        {
+            PlayData.Instance.SelectedMiniGameType = PlayData.MiniGameType.Lightning;
+            SceneChanger.LoadScene(SceneChanger.Scene.VocabularyPictureGame, SceneChanger.TransType.Loading);
+        }
+        else
+        {
+            CancelAction();
+        }
+    }
+
+    /// <summary>
+    /// Cancelアクション
+    /// </summary>
+    private void CancelAction()
+    {
+        // Guards against pressing twice and against a call from OKAction after it has already set
+        // isPush.
+        if (isPush)
+        {
+            return;
+        }
+        isPush = true;
+
+        PlayData.Instance.isPageTop = PlayData.Category.Non;//選択解除
+        PlayData.Instance.isPageTopORG = true;
+        SceneChanger.LoadScene(SceneChanger.Scene.StudyHome, SceneChanger.TransType.Loading);
+    }
+}
