@@ -1,5 +1,5 @@
 using Project.Common;
-using Project.Common.WebApiManager;
+using static Project.Common.WebApiManager;
 using Project.StudyHome;
 using System.Collections;
 using ToolSystem;

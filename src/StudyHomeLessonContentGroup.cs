@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Project.Common;
-using Project.Common.WebApiManager;
+using static Project.Common.WebApiManager;
 using UnityEngine;
 using UnityEngine.UI;
 

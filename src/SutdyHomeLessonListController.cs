@@ -2,7 +2,7 @@ using BestHTTP;
 using BestHTTP.WebSocket;
 using Cysharp.Threading.Tasks;
 using Project.Common;
-using Project.Common.WebApiManager;
+using static Project.Common.WebApiManager;
 using Project.DebugLog;
 using Project.Instructor;
 using Project.Scenes;

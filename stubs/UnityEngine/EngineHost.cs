@@ -12,7 +12,8 @@ namespace UnityEngine
 {
     public static class EngineHost
     {
-        public const float FrameTime = 1f / 30f;
+        public const int FramesPerSecond = 30;
+        public const float FrameTime = 1f / FramesPerSecond;
 
         static readonly Dictionary<int, List<GameObject>> s_Roots = new Dictionary<int, List<GameObject>>();
         static readonly List<Component> s_Awake = new List<Component>();
@@ -41,7 +42,9 @@ namespace UnityEngine
             s_PendingLoad = null;
             ActiveSceneHandle = s_NextScene++;
             ActiveSceneName = "";
-            Time.time = 0f; Time.frameCount = 0; QuitRequested = false;
+            Time.frameCount = 0; QuitRequested = false;
+            Random.Reset();
+            AudioSource.Played.Clear(); AndroidJavaObject.Calls.Clear(); CameraFeed.Clear(); Application.OpenedUrls.Clear();
             Application.persistentDataPath = persistentDataPath;
             PlayerPrefs.Load();
             MainThreadId = Thread.CurrentThread.ManagedThreadId;
@@ -56,11 +59,10 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.frameCount++;
-            Time.time += FrameTime;
             RunStarts();
             foreach (var c in s_Awake.ToArray()) if (Updatable(c)) Call(c, "Update");
             s_Context.Pump();
-            foreach (var t in s_Timers.Where(t => t.time <= Time.time).ToList()) { s_Timers.Remove(t); Guard(t.action); }
+            foreach (var t in s_Timers.Where(t => t.time <= Time.time + 1e-4f).ToList()) { s_Timers.Remove(t); Guard(t.action); }
             Coroutines.Step(Coroutines.When.Update);
             foreach (var c in s_Awake.ToArray()) if (Updatable(c)) Call(c, "LateUpdate");
             Coroutines.Step(Coroutines.When.EndOfFrame);
@@ -282,14 +284,12 @@ namespace UnityEngine
                 else { var done = new ManualResetEventSlim(); Post(s => { try { d(s); } finally { done.Set(); } }, state); done.Wait(); }
             }
             public override SynchronizationContext CreateCopy() => this;
+            /// <summary>Runs what was queued before this frame's pump began.</summary>
             public void Pump()
             {
-                while (true)
-                {
-                    (SendOrPostCallback cb, object state) item;
-                    lock (m_Queue) { if (m_Queue.Count == 0) return; item = m_Queue.Dequeue(); }
-                    Guard(() => item.cb(item.state));
-                }
+                (SendOrPostCallback cb, object state)[] items;
+                lock (m_Queue) { items = m_Queue.ToArray(); m_Queue.Clear(); }
+                foreach (var item in items) Guard(() => item.cb(item.state));
             }
         }
     }

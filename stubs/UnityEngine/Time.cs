@@ -3,7 +3,8 @@ namespace UnityEngine
 {
     public static class Time
     {
-        public static float time { get; internal set; }
+        /// <summary>Counted in frames, so a second of frames is exactly one second.</summary>
+        public static float time => (float)((double)frameCount / EngineHost.FramesPerSecond);
         public static float deltaTime => EngineHost.FrameTime;
         public static int frameCount { get; internal set; }
     }

@@ -14,7 +14,6 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using ChatGPTConnection = global::ChatGPTConnection;
 
 namespace Project.Common {
   /// <summary>

@@ -23,7 +23,7 @@ using Project.Common;
 using Newtonsoft.Json.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine.Rendering;
-using WebApiManager;
+using static Project.Common.WebApiManager;
 
 namespace Project.Common
 { 

@@ -10,7 +10,7 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using static WebApiManager;
+using static Project.Common.WebApiManager;
 
 namespace Project.Common
 {

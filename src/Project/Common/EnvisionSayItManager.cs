@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using Project.Common;
-using ScenarioData;
+using ScenarioDetails = Project.Common.ScenarioData.ScenarioDetails;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

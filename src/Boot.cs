@@ -1,0 +1,23 @@
+using Project.Common;
+using UnityEngine;
+
+/// <summary>
+/// Root of the Boot scene, the app's first scene: creates the app's singletons once, kept across scene loads,
+/// then goes on to the first screen.
+/// </summary>
+public class Boot : MonoBehaviour
+{
+    private void Start()
+    {
+        if (PlayData.Instance == null)
+        {
+            GameObject singletons = new GameObject("AppSingletons");
+            DontDestroyOnLoad(singletons);
+            singletons.AddComponent<PlayData>();
+            singletons.AddComponent<DataManager>();
+            singletons.AddComponent<SoundManager>();
+        }
+
+        SceneChanger.LoadScene(SceneChanger.Scene.Title, SceneChanger.TransType.Loading);
+    }
+}
