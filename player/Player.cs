@@ -1,3 +1,4 @@
+extern alias zxingnet;
 // The host's part, as Unity's player is for the app: registers the scene and prefab tables (player/scenes.txt),
 // loads Boot, runs frames, and reads commands from standard input, one a line, printing what they show.
 // Nothing job-specific lives here: the app's classes do the work.
@@ -68,8 +69,11 @@ public class Player
                 var swiped = arg.Split(' ');
                 Act(swiped[0], go => PointerInput.Swipe(go, swiped.Last() == "left" ? -400f : 400f));
                 break;
-            case "say":
             case "qr":
+                ShowQrCode(arg);
+                EngineHost.Frame();
+                break;
+            case "say":
                 m_Out.WriteLine("no device listens");
                 break;
             case "quit":
@@ -82,6 +86,26 @@ public class Player
         foreach (var url in Application.OpenedUrls.Skip(m_UrlsShown)) m_Out.WriteLine("opened " + url);
         m_UrlsShown = Application.OpenedUrls.Count;
         return !EngineHost.QuitRequested;
+    }
+
+    /// <summary>Puts a QR code of the text before the camera (made with ZXing.Net's writer).</summary>
+    static void ShowQrCode(string text)
+    {
+        var writer = new zxingnet::ZXing.BarcodeWriterPixelData
+        {
+            Format = zxingnet::ZXing.BarcodeFormat.QR_CODE,
+            Options = new zxingnet::ZXing.Common.EncodingOptions { Width = 600, Height = 600, Margin = 1 },
+        };
+        var image = writer.Write(text);
+        var pixels = new Color32[image.Width * image.Height];
+        for (int y = 0; y < image.Height; y++)
+            for (int x = 0; x < image.Width; x++)
+            {
+                int i = (y * image.Width + x) * 4;
+                // Unity's pixel rows run bottom to top; the writer's BGRA rows run top to bottom.
+                pixels[(image.Height - 1 - y) * image.Width + x] = new Color32(image.Pixels[i + 2], image.Pixels[i + 1], image.Pixels[i], image.Pixels[i + 3]);
+            }
+        CameraFeed.Show(pixels, image.Width, image.Height);
     }
 
     void Act(string name, Func<GameObject, bool> action)

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Root of the Boot scene, the app's first scene: creates the app's singletons once, kept across scene loads,
-/// then goes on to the first screen.
+/// then goes on to the title screen.
 /// </summary>
 public class Boot : MonoBehaviour
 {
@@ -16,6 +16,7 @@ public class Boot : MonoBehaviour
             singletons.AddComponent<PlayData>();
             singletons.AddComponent<DataManager>();
             singletons.AddComponent<SoundManager>();
+            singletons.AddComponent<WebApiManager>();
         }
 
         SceneChanger.LoadScene(SceneChanger.Scene.Title, SceneChanger.TransType.Loading);

@@ -315,6 +315,20 @@ public class Envision_PopupController : MonoBehaviour
     }
 
     /// <summary>
+    /// DataRepair for the popups that name their two choices: the positive one is the OK button, the
+    /// negative one the Cancel button, the comment the subtitle. Without isBackBtn, tapping the backdrop does
+    /// nothing; isCloseButton has no effect on these popups, which have no close button of their own.
+    /// </summary>
+    public void DataRepair(string titleText, string bodyText, string commentText, UnityEngine.Events.UnityAction negativePressEvent,
+        UnityEngine.Events.UnityAction positivePressEvent, bool isBackBtn, bool isCloseButton, string negativeText, string positiveText)
+    {
+        DataRepair(titleText, commentText, bodyText, positivePressEvent, negativePressEvent, positiveText, negativeText);
+        if (!isBackBtn)
+        {
+            SetBlackFilterNotClose();
+        }
+    }
+    /// <summary>
     /// 黒フィルターを押しても閉じないようにする
     /// </summary>
     public void SetBlackFilterNotClose()

@@ -48,6 +48,7 @@ namespace UnityEngine
             Application.persistentDataPath = persistentDataPath;
             PlayerPrefs.Load();
             MainThreadId = Thread.CurrentThread.ManagedThreadId;
+            s_BusyBaseline = BusyWorkers();
             s_Context = new MainThreadContext();
             SynchronizationContext.SetSynchronizationContext(s_Context);
         }
@@ -58,6 +59,7 @@ namespace UnityEngine
         /// <summary>Runs one frame.</summary>
         public static void Frame()
         {
+            s_BusyBaseline = Math.Min(s_BusyBaseline, BusyWorkers());
             Time.frameCount++;
             RunStarts();
             foreach (var c in s_Awake.ToArray()) if (Updatable(c)) Call(c, "Update");
@@ -68,6 +70,27 @@ namespace UnityEngine
             Coroutines.Step(Coroutines.When.EndOfFrame);
             foreach (var d in s_Destroy.Where(d => d.time <= Time.time).ToList()) { s_Destroy.Remove(d); DestroyNow(d.obj); }
             if (s_PendingLoad is { } load) { s_PendingLoad = null; LoadPending(load.name, load.op); }
+            WaitForBackgroundWork();
+        }
+
+        static int s_BusyBaseline;
+        static int BusyWorkers()
+        {
+            ThreadPool.GetAvailableThreads(out int available, out _);
+            ThreadPool.GetMaxThreads(out int max, out _);
+            return max - available;
+        }
+
+        /// <summary>
+        /// Work the app handed to the thread pool (a QR decode on BeginInvoke, a file task) finishes within the
+        /// frame that started it, as on a fast device, so a run doesn't depend on the host's speed. Work that
+        /// outlasts two seconds is left to run on.
+        /// </summary>
+        static void WaitForBackgroundWork()
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (BusyWorkers() > s_BusyBaseline && watch.ElapsedMilliseconds < 2000) Thread.Sleep(1);
+            s_BusyBaseline = Math.Max(s_BusyBaseline, BusyWorkers());
         }
 
         /// <summary>Runs frames for a span of simulated seconds.</summary>

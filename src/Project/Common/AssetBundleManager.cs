@@ -12,7 +12,18 @@ namespace Project.Common
         private static AssetBundleManager m_instance;
         public static AssetBundleManager Instance => m_instance ??= new AssetBundleManager();
 
+        /// <summary>What the bundles' catalog says besides the bundles (data: AssetBundleInfo).</summary>
+        [System.Serializable]
+        public class AssetBundleInfoList
+        {
+            /// <summary>The version of the terms of use in force on the server.</summary>
+            public int termVersionServer;
+        }
+
         private readonly Dictionary<string, AssetBundle> m_bundles = new Dictionary<string, AssetBundle>();
+        private AssetBundleInfoList m_infoList;
+
+        public AssetBundleInfoList isAssetBundleInfoList => m_infoList ??= JsonUtility.FromJson<AssetBundleInfoList>(Resources.Load<TextAsset>("AssetBundleInfo").text);
 
         /// <summary>The loaded bundle of that name, loading it first; null when there is none.</summary>
         public AssetBundle GetAssetBundle(string name)

@@ -1,4 +1,7 @@
+using System;
 using UnityEngine;
+using Project.OrganizationRegist;
+using static Project.Common.WebApiManager;
 
 namespace Project.Common
 {
@@ -13,16 +16,113 @@ namespace Project.Common
         /// <summary>Which kind of page a lesson was started from; Non when it was not started from a page top.</summary>
         public enum Category { Non, Quest, Special, Story, Training }
 
+        /// <summary>How the device's account is used; kept as its name in PlayData and the saved accounts.</summary>
+        public enum LoginAccountType
+        {
+            None,
+            DedicatedTerminal,
+            SharedTerminalPersonal,
+            SharedTerminalNoPersonal,
+            SharedTerminalPersonalOLD,
+        }
+
+        /// <summary>The play mode chosen on the title screen.</summary>
+        public enum TttleSelectedPlayMode { Non, GeneralMode }
+
         public Category isPageTop = Category.Non;
         public LanguageType Language = LanguageType.Japanese;
         public bool isOrganization;
         public bool IsEnvisionFlag;
         public bool isGeneralMode;
         public bool isCreateGeneral;
+        public TttleSelectedPlayMode isTitleSelectedPlayMode = TttleSelectedPlayMode.Non;
+        public ConnectionType isConnectionType = ConnectionType.Local;
+
+        // ---- account ----
+        public int DataVersion = 1;
+        public int UserID;
+        public string UserCode = "";
+        public string SessionId = "";
+        public string DeviceID = "";
+        public string LoginId = "";
+        public string OrganizationCode = "";
+        public string SaveAccountID = "";
+        public string SaveAccountPW = "";
+        public bool IsLoginID_PW;
+        public bool LoginStatus;
+        public string IsLoginAccountType = LoginAccountType.None.ToString();
+        public int MailOrganizationID;
+        public string MailOrganizationName = "";
+        public int TermVer;
+        public bool bRegistrationScene;
+        public bool isLogOut;
+        public bool IsLogOutError;
+        public bool isDeviceUnlink;
+        public string isQRCodeLoginID = "";
+        public QRReaderController.ReadResult isQRReaderControllerReadResult;
+        public string EnvisionQRReaderOrganizationName = "";
+        public string EnvisionQRReaderAffiliationName = "";
+        public AccountLoginResponse accountLoginResponseData;
+
+        // ---- the chosen material, unit and lesson ----
+        public int isAffiliationID;
+        public string affiliationName = "";
+        public int isTeachingMaterialsID;
+        public string teachingMaterialName = "";
+        public int PlayGameId;
+        public GameInfo PlayGameInfo = new GameInfo();
+        public int AITalk_SpeechSize = -1;
+        public AiTalkGameEndApiRequest AiTalkGameEndApiRequest;
+
+        /// <summary>The lesson content being played.</summary>
+        public class GameInfo
+        {
+            public OrganizationLessonListResponse.ContentCase isOrgCase;
+        }
+
+        // ---- what the login grants ----
+        public bool isIAP;
+        public bool IsPaidAccount;
+        public bool IsWhisperAccount;
+        public bool KJEAcousticModelControlFlag;
+        public int PhonemeSendProbability;
+        public bool AgeConfirmationFlag;
+        public int AgeSetting;
+        public bool UseBedrockGuardrail;
 
         private void Awake()
         {
             Instance = this;
+        }
+
+        /// <summary>The app's version as a number (1.2.3 is 10203), sent with each login.</summary>
+        public static int GetAppVersion()
+        {
+            int version = 0;
+            foreach (string part in Application.version.Split('.'))
+            {
+                version = version * 100 + int.Parse(part);
+            }
+            return version;
+        }
+
+        /// <summary>Whether the app runs on a Chromebook (Android apps on Chrome OS).</summary>
+        public static bool IsChromeBook()
+        {
+            return SystemInfo.operatingSystem.Contains("Chrome OS");
+        }
+
+        /// <summary>The push notification token; empty while the device has none.</summary>
+        public static string GetPushToken()
+        {
+            return "";
+        }
+
+        /// <summary>Starts the organisation mode: the home is the study home of the organisation's lessons.</summary>
+        public void InitOrganization()
+        {
+            isOrganization = true;
+            isGeneralMode = false;
         }
     }
 }

@@ -131,6 +131,10 @@ namespace Project.Common
             EnvisionAITalk,
             /// <summary>Azure TTSのデバッグシーン</summary>
             AzureTTS,
+            /// <summary>利用規約同意後の登録画面</summary>
+            Registration,
+            /// <summary>利用規約同意後の画面</summary>
+            WardrobeTest_Mivelio,
         }
 
         /// <summary>
@@ -209,6 +213,8 @@ namespace Project.Common
             { Scene.AITalk,                     "AITalk" },
             { Scene.EnvisionAITalk,             "EnvisionAITalk" },
             { Scene.AzureTTS,                   "DebugAzureTTS" },
+            { Scene.Registration,               "OrganizationRegist" },
+            { Scene.WardrobeTest_Mivelio,       "OrganizationRegistList" },
 
         };
 

@@ -289,11 +289,12 @@ public class QRReaderController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Sets _isQR for OrganizationConfirm2 to read. Reports success when the server's qrFlag is 1,
-	/// shows an invalid-code popup that returns to Boot when it is not, and after one second turns
-	/// scanning back on when the API returns an error.
+	/// Sets _isQR for OrganizationConfirm2 to read. Reports success when the server's qrFlag is 1 (unless
+	/// isReport is off, as for a new code, which is reported once registered), shows an invalid-code popup
+	/// that returns to Boot when it is not, and after one second turns scanning back on when the API returns
+	/// an error.
 	/// </summary>
-	private IEnumerator CheckQR(string organizationCode, string affiliationCode, string loginId)
+	private IEnumerator CheckQR(string organizationCode, string affiliationCode, string loginId, bool isReport = true)
 	{
 		// The affiliationCode argument is always replaced with an account type. It is shared only
 		// for a code with an empty organization and affiliation and a non-empty loginId; every
@@ -321,7 +322,7 @@ public class QRReaderController : MonoBehaviour
 			// 学校判定
 			PlayData.Instance.IsEnvisionFlag = response.isSchoolFlag;
 			// MTT処理
-			if (_isQR)
+			if (_isQR && isReport)
 			{
 				var readResult = new ReadResult();
 				readResult.organizationCode = organizationCode;
@@ -362,7 +363,7 @@ public class QRReaderController : MonoBehaviour
 	private IEnumerator OrganizationConfirm2(string organizationCode, string affiliationCode, string loginId)
 	{
 		// QRコードチェック
-		yield return CheckQR(organizationCode, affiliationCode, loginId);
+		yield return CheckQR(organizationCode, affiliationCode, loginId, false);
 		// Registration is sent only after the QR check has succeeded.
 		if (!_isQR)
 		{

@@ -1,0 +1,152 @@
+// Stand-in for the app's web API server: the state it keeps in memory (organisations with their affiliations,
+// teaching materials and issued QR login IDs; accounts; sessions; notifications), seeded from data.json.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+
+namespace StandIn.Server
+{
+    public sealed class SeedData
+    {
+        public int MinAppVersion;
+        public List<Organization> Organizations = new List<Organization>();
+        public List<Account> Accounts = new List<Account>();
+        public List<Notification> Notifications = new List<Notification>();
+    }
+
+    public sealed class Organization
+    {
+        public int Id;
+        public string Code, Name;
+        public int IsSchool;
+        public List<Affiliation> Affiliations = new List<Affiliation>();
+        public List<IssuedLoginId> LoginIds = new List<IssuedLoginId>();
+        public List<MaterialCode> MaterialCodes = new List<MaterialCode>();
+        public Affiliation Affiliation(string code) => Affiliations.FirstOrDefault(a => a.Code == code);
+    }
+
+    /// <summary>Dates are "yyyy-MM-dd HH:mm:ss" or null.</summary>
+    public sealed class Affiliation
+    {
+        public int Id;
+        public string Code, Name, StartDate, EndDate;
+        public List<Material> Materials = new List<Material>();
+    }
+
+    public sealed class Material
+    {
+        public int Id;
+        public string Name, StartDate, EndDate, BedrockRegion;
+    }
+
+    /// <summary>The hash of a material QR code an organisation issued, and the teaching materials it adds.</summary>
+    public sealed class MaterialCode
+    {
+        public string Hash;
+        public List<Material> Materials = new List<Material>();
+    }
+
+    /// <summary>A QR login ID an organisation issued for one of its affiliations; Shared for the code with empty org and aff.</summary>
+    public sealed class IssuedLoginId
+    {
+        public string LoginId, Affiliation;
+        public bool Shared;
+    }
+
+    public sealed class Notification
+    {
+        public int Type;
+        public string Title, Body;
+        public int GroupStudentNoticeFlg;
+        public string StartDate, EndDate;
+    }
+
+    /// <summary>An account: of a QR login ID (LoginId) or of an ID and password (the ID is its UserCode).</summary>
+    public sealed class Account
+    {
+        public int UserId;
+        public string UserCode, LoginId, Password, Organization;
+        public List<string> Affiliations = new List<string>();
+        public int TermVer;
+        public string DevId = "";
+        public int IsWhisper, KjeAcousticModelFlag, PhonemeSendProbability, AgeConfirmationFlag, AgeSetting, UseBedrockGuardrail;
+        public int IsStudentCode, IsStudentCodeInput, IsNickName, IsNickNameInput;
+
+        /// <summary>Paid (the wire's isAzureTTS). Never read from the data file or set by a request: only ServerState.SetPaid sets it.</summary>
+        [JsonIgnore] public bool IsAzureTTS { get; internal set; }
+    }
+
+    public sealed class ServerState
+    {
+        private readonly SeedData data;
+        private readonly Dictionary<string, Account> sessions = new Dictionary<string, Account>();
+
+        /// <summary>Held while a request is answered; hold it too when reading the state from another thread.</summary>
+        public object Sync { get; } = new object();
+
+        private ServerState(SeedData data) { this.data = data; }
+
+        public static ServerState Load(string dataFile)
+        {
+            var settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
+            return new ServerState(JsonConvert.DeserializeObject<SeedData>(File.ReadAllText(dataFile), settings));
+        }
+
+        public int MinAppVersion => data.MinAppVersion;
+        public IReadOnlyList<Organization> Organizations => data.Organizations;
+        public IReadOnlyList<Account> Accounts => data.Accounts;
+        public IReadOnlyList<Notification> Notifications => data.Notifications;
+
+        public Organization Organization(string code) => data.Organizations.FirstOrDefault(o => !string.IsNullOrEmpty(code) && o.Code == code);
+        public Account Account(string userCode) => data.Accounts.FirstOrDefault(a => a.UserCode == userCode);
+        public Account AccountOfLoginId(string loginId) => data.Accounts.FirstOrDefault(a => !string.IsNullOrEmpty(loginId) && a.LoginId == loginId);
+
+        public Account AccountOfPassword(string accountId, string password) =>
+            data.Accounts.FirstOrDefault(a => !string.IsNullOrEmpty(a.Password) && a.UserCode == accountId && a.Password == password);
+
+        /// <summary>The organisation that issued a QR login ID, and the issue; (null, null) when none did.</summary>
+        public (Organization, IssuedLoginId) Issued(string loginId)
+        {
+            foreach (Organization o in data.Organizations)
+                foreach (IssuedLoginId id in o.LoginIds)
+                    if (id.LoginId == loginId) return (o, id);
+            return (null, null);
+        }
+
+        /// <summary>Creates the account of an issued QR login ID under an organisation and affiliation.</summary>
+        public Account Register(Organization org, Affiliation aff, string loginId)
+        {
+            int userId = data.Accounts.Select(a => a.UserId).DefaultIfEmpty(0).Max() + 1;
+            var account = new Account { UserId = userId, UserCode = "Q" + userId.ToString("D4"), LoginId = loginId, Organization = org.Code };
+            account.Affiliations.Add(aff.Code);
+            data.Accounts.Add(account);
+            return account;
+        }
+
+        /// <summary>Starts a new session of the account (its previous one ends) and returns its id.</summary>
+        public string OpenSession(Account account)
+        {
+            foreach (string old in sessions.Where(s => s.Value == account).Select(s => s.Key).ToList()) sessions.Remove(old);
+            string id = Guid.NewGuid().ToString();
+            sessions[id] = account;
+            return id;
+        }
+
+        public Account SessionAccount(string sessionId) =>
+            sessionId != null && sessions.TryGetValue(sessionId, out Account a) ? a : null;
+
+        public bool CloseSession(string sessionId) => sessionId != null && sessions.Remove(sessionId);
+
+        /// <summary>For tests only: makes an account paid or unpaid. Nothing else makes an account paid.</summary>
+        public void SetPaid(string userCode, bool paid)
+        {
+            lock (Sync)
+            {
+                Account account = Account(userCode) ?? throw new ArgumentException("no account " + userCode);
+                account.IsAzureTTS = paid;
+            }
+        }
+    }
+}
