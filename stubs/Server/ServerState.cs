@@ -139,6 +139,21 @@ namespace StandIn.Server
 
         public bool CloseSession(string sessionId) => sessionId != null && sessions.Remove(sessionId);
 
+        private readonly Dictionary<string, Queue<ApiError>> failures = new Dictionary<string, Queue<ApiError>>();
+
+        /// <summary>For tests only: the next request of the path is answered [code, message] instead.</summary>
+        public void FailNext(string path, int code, string message)
+        {
+            lock (Sync)
+            {
+                if (!failures.TryGetValue(path, out Queue<ApiError> queue)) failures[path] = queue = new Queue<ApiError>();
+                queue.Enqueue(new ApiError(code, message));
+            }
+        }
+
+        internal ApiError TakeFailure(string path) =>
+            failures.TryGetValue(path, out Queue<ApiError> queue) && queue.Count > 0 ? queue.Dequeue() : null;
+
         /// <summary>For tests only: makes an account paid or unpaid. Nothing else makes an account paid.</summary>
         public void SetPaid(string userCode, bool paid)
         {

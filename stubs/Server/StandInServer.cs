@@ -215,6 +215,7 @@ namespace StandIn.Server
             catch (JsonException) { return Reply.Error(Errors.BadRequest, 400); }
             lock (State.Sync)
             {
+                if (State.TakeFailure(path) is ApiError failure) return Reply.Error(failure);
                 try { return handler(new Request(method, path, headers, body, State)); }
                 catch (ApiError e) { return Reply.Error(e); }
             }

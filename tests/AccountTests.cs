@@ -1,0 +1,69 @@
+using Xunit;
+
+/// <summary>J01–J04, J10: logins, the saved account, the terms, QR codes, and the web API's error handling.</summary>
+public class AccountTests
+{
+    const string ToLoginPanel = "wait 3\ntap _idPasswordLoginButton\nwait 3\n";
+
+    static string LogIn(string id, string password) => $"type _loginIdField {id}\ntype _passwordField {password}\ntap _loginButton\nwait 2\n";
+
+    [Fact]
+    public void IdPasswordLoginAgreesToTermsReachesMaterialsAndIsRestoredAtNextStart()
+    {
+        using var app = new App(withServer: true);
+        var shown = app.Run(ToLoginPanel + LogIn("S0001", "pass1234") + "tap OkButton\nwait 1\nshow\ntap m_okButton\nwait 4");
+        Assert.Contains("利用規約", shown);
+        Assert.Equal("OrganizationRegistList", app.Scene);
+        Assert.Equal(1, app.Server.State.Account("S0001").TermVer);
+
+        using var restarted = new App(app.PersistentPath, app.Server);
+        restarted.Run("wait 6");
+        Assert.Equal("OrganizationRegistList", restarted.Scene);
+    }
+
+    [Fact]
+    public void WrongPasswordAndEmptyFieldAreRefused()
+    {
+        using var app = new App(withServer: true);
+        var empty = app.Run(ToLoginPanel + "tap _loginButton\nwait 1\nshow");
+        Assert.Contains("ログインIDとパスワードを入力してください。", empty);
+        var wrong = app.Run("tap m_okButton\nwait 2\n" + LogIn("S0001", "nope") + "show");
+        Assert.Contains("ログインIDまたはパスワードが正しくありません。\\n(-11020)", wrong);
+        Assert.Equal("InputLogin", app.Scene);
+    }
+
+    [Fact]
+    public void RetryCodeIsSentAgainAndTitleCodeLeadsBackToTitle()
+    {
+        using var app = new App(withServer: true);
+        app.Server.State.FailNext("/api/account/login", -102, "certificate");
+        app.Run(ToLoginPanel + LogIn("S0001", "pass1234"));
+        Assert.Contains("団体登録完了", app.Run("show"));
+
+        using var other = new App(withServer: true);
+        other.Server.State.FailNext("/api/account/login", -11041, "もう一度はじめからやり直してください。");
+        var shown = other.Run(ToLoginPanel + LogIn("S0001", "pass1234") + "show\ntap m_okButton\nwait 4");
+        Assert.Contains("もう一度はじめからやり直してください。\\n(-11041)", shown);
+        Assert.Equal("Title", other.Scene);
+    }
+
+    [Fact]
+    public void QrCodesOfEachKindAreDecodedAndRouted()
+    {
+        using var app = new App(withServer: true);
+        var foreign = app.Run("wait 3\ntap _qrLoginButton\nwait 3\nqr hello\nwait 2\nshow");
+        Assert.Contains("二次元コードでは\\nございません", foreign);
+
+        var known = app.Run("qr omtnc/org1/aff1/qr-0001\ntap m_okButton\nwait 4\nshow");
+        Assert.Contains("団体登録完了", known);
+
+        using var fresh = new App(withServer: true);
+        fresh.Run("wait 3\ntap _qrLoginButton\nwait 3\nqr omtnc/new/org1/aff1/qr-new-0002\nwait 4");
+        Assert.NotNull(fresh.Server.State.AccountOfLoginId("qr-new-0002"));
+        Assert.Contains("団体登録完了", fresh.Run("show"));
+
+        fresh.Run("tap OkButton\nwait 1\ntap m_okButton\nwait 4");
+        var material = fresh.Run("load MaterialAddQR\nqr studyassist_classroom/1/mat-hash-01\nwait 3\nshow");
+        Assert.Contains("英単語マスター", material);
+    }
+}
