@@ -84,13 +84,18 @@ namespace UnityEngine
         /// <summary>
         /// Work the app handed to the thread pool (a QR decode on BeginInvoke, a file task) finishes within the
         /// frame that started it, as on a fast device, so a run doesn't depend on the host's speed. Work that
-        /// outlasts two seconds is left to run on.
+        /// outlasts ten seconds is left to run on.
         /// </summary>
         static void WaitForBackgroundWork()
         {
+            Thread.Yield();
             var watch = System.Diagnostics.Stopwatch.StartNew();
-            while (BusyWorkers() > s_BusyBaseline && watch.ElapsedMilliseconds < 2000) Thread.Sleep(1);
-            s_BusyBaseline = Math.Max(s_BusyBaseline, BusyWorkers());
+            int busy;
+            while ((busy = BusyWorkers()) > s_BusyBaseline)
+            {
+                if (watch.ElapsedMilliseconds > 10000) { s_BusyBaseline = busy; return; }
+                Thread.Sleep(1);
+            }
         }
 
         /// <summary>Runs frames for a span of simulated seconds.</summary>
