@@ -52,7 +52,7 @@ public class AccountTests
     {
         using var app = new App(withServer: true);
         var foreign = app.Run("wait 3\ntap _qrLoginButton\nwait 3\nqr hello\nwait 2\nshow");
-        Assert.StartsWith("OrganizationRegist", app.Scene);
+        Assert.Equal("OrganizationRegistTitle", app.Scene);
         Assert.Contains("二次元コードでは\\nございません", foreign);
 
         var known = app.Run("qr omtnc/org1/aff1/qr-0001\ntap m_okButton\nwait 4\nshow");
