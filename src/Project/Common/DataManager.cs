@@ -6,7 +6,7 @@ namespace Project.Common
     /// Hands out the app's data and art: prefabs and texts from Resources, lesson data from AssetBundles.
     /// Boot creates it once; it is kept across scene loads.
     /// </summary>
-    public class DataManager : MonoBehaviour
+    public partial class DataManager : MonoBehaviour
     {
         public static DataManager Instance { get; private set; }
 

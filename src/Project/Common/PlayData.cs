@@ -9,7 +9,7 @@ namespace Project.Common
     /// The session's state that the screens read and write: account, mode flags, the chosen lesson and its
     /// results. Boot creates it once; it is kept across scene loads.
     /// </summary>
-    public class PlayData : MonoBehaviour
+    public partial class PlayData : MonoBehaviour
     {
         public static PlayData Instance { get; private set; }
 
