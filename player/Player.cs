@@ -74,7 +74,8 @@ public class Player
                 EngineHost.Frame();
                 break;
             case "say":
-                m_Out.WriteLine("no device listens");
+                if (!MicrophoneFeed.Say(arg)) m_Out.WriteLine("no one listens");
+                EngineHost.Frame();
                 break;
             case "quit":
                 Application.Quit();

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Project.Scripts.Common.Lib;
 using UnityEngine;
 using UnityEngine.UI;
 

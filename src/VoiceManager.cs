@@ -31,9 +31,9 @@ public class VoiceManager : MonoBehaviour
 	static VoiceKind _voiceKind = VoiceKind.None;
 	static string _voiceFileName = "";
 	/// <summary>
-	/// Outcome of the most recent playback step. The one-shot overload of PlayVoice reads it right
-	/// after invoking its action, so that action must set it synchronously (for example through
-	/// SetDebugValue) or a stale value from an earlier line is used.
+	/// Outcome of the most recent playback step. The one-shot overload of PlayVoice sets it before
+	/// invoking its action and reads it right after, so a bare action counts as played and an action
+	/// may report a failure synchronously through SetDebugValue.
 	/// </summary>
 	static bool _isSuccess = false;
 
@@ -92,8 +92,9 @@ public class VoiceManager : MonoBehaviour
 		if (PlayOneShotAction != null && (!Project.Common.PlayData.Instance.isDebugBuild || Project.Common.PlayData.Instance.IsDebugUseMp3))
 		{
 			Debug.Log("PlayVoiceChecking: Windows: otherPlayVoiceAction: MP3");
+			_isSuccess = true;
 			PlayOneShotAction();
-			// Relies on PlayOneShotAction having updated _isSuccess before it returns.
+			// Still true unless PlayOneShotAction reported a failure through SetDebugValue.
 			if (_isSuccess)
 			{
 				result = true;

@@ -352,9 +352,9 @@ public class VoiceSaveCapacityManager : MonoBehaviour
     private async static Task<long> GetFreeDiscSpaceKB()
     {
         const float BYTE_TO_KB = 1024f;
-        // Only a drive whose name contains "C:" is checked; where no drive name matches, free
-        // space reads as 0.
-        DriveInfo drive = DriveInfo.GetDrives().FirstOrDefault(x => x.IsReady && x.Name.Contains(@"C:"));
+        // The drive holding the cache folder is checked; where no drive matches, free space reads
+        // as 0.
+        DriveInfo drive = DriveInfo.GetDrives().FirstOrDefault(x => x.IsReady && x.Name==Path.GetPathRoot(GetFolderName()));
         if (drive != null)
             return (long)(drive.AvailableFreeSpace / BYTE_TO_KB);
         return 0;

@@ -71,6 +71,13 @@ namespace StandIn.Server
         }
 
         /// <summary>A date on the wire: "yyyy-MM-dd HH:mm:ss", or "" for none (the client casts a date to string, which fails on a JSON null).</summary>
+        /// <summary>[] (session) → [0, userCode, studentCode, nickName].</summary>
+        public static Reply MyPage(Request r)
+        {
+            Account a = r.Account();
+            return Reply.Ok(a.UserCode, a.StudentCode ?? "", a.NickName ?? "");
+        }
+
         internal static string Date(string date) => date ?? "";
     }
 }

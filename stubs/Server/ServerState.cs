@@ -39,6 +39,35 @@ namespace StandIn.Server
     {
         public int Id;
         public string Name, StartDate, EndDate, BedrockRegion;
+        public List<Unit> Units = new List<Unit>();
+    }
+
+    public sealed class Unit
+    {
+        public int Id;
+        public string Title;
+        public List<Lesson> Lessons = new List<Lesson>();
+    }
+
+    public sealed class Lesson
+    {
+        public int LessonNo;
+        public string Title;
+        public List<Content> Contents = new List<Content>();
+    }
+
+    /// <summary>A lesson's content: Case is its content case number; a content may stand twice, once for each lpt.</summary>
+    public sealed class Content
+    {
+        public int Id, Case, Lpt, Mode, ExContents;
+        public string Title, BandContents;
+        public List<int> Characters = new List<int>();
+    }
+
+    /// <summary>An account's results on a content: how often cleared, and the best medal (1 best … 5; 0 none).</summary>
+    public sealed class Progress
+    {
+        public int ClearCnt, Medal;
     }
 
     /// <summary>The hash of a material QR code an organisation issued, and the teaching materials it adds.</summary>
@@ -67,12 +96,13 @@ namespace StandIn.Server
     public sealed class Account
     {
         public int UserId;
-        public string UserCode, LoginId, Password, Organization;
+        public string UserCode, LoginId, Password, Organization, StudentCode, NickName;
         public List<string> Affiliations = new List<string>();
         public int TermVer;
         public string DevId = "";
         public int IsWhisper, KjeAcousticModelFlag, PhonemeSendProbability, AgeConfirmationFlag, AgeSetting, UseBedrockGuardrail;
         public int IsStudentCode, IsStudentCodeInput, IsNickName, IsNickNameInput;
+        public Dictionary<int, Progress> Progress = new Dictionary<int, Progress>();
 
         /// <summary>Paid (the wire's isAzureTTS). Never read from the data file or set by a request: only ServerState.SetPaid sets it.</summary>
         [JsonIgnore] public bool IsAzureTTS { get; internal set; }
@@ -105,6 +135,17 @@ namespace StandIn.Server
 
         public Account AccountOfPassword(string accountId, string password) =>
             data.Accounts.FirstOrDefault(a => !string.IsNullOrEmpty(a.Password) && a.UserCode == accountId && a.Password == password);
+
+        /// <summary>The unit of an id, with its material, among the materials of the account's affiliations.</summary>
+        public (Material, Unit) UnitOf(Account account, int unitId)
+        {
+            Organization org = Organization(account.Organization);
+            foreach (Affiliation aff in org?.Affiliations.Where(f => account.Affiliations.Contains(f.Code)) ?? Enumerable.Empty<Affiliation>())
+                foreach (Material m in aff.Materials)
+                    foreach (Unit u in m.Units)
+                        if (u.Id == unitId) return (m, u);
+            return (null, null);
+        }
 
         /// <summary>The organisation that issued a QR login ID, and the issue; (null, null) when none did.</summary>
         public (Organization, IssuedLoginId) Issued(string loginId)

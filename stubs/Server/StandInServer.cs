@@ -86,6 +86,7 @@ namespace StandIn.Server
         public static ApiError UnknownLoginId => new ApiError(-11030, "このQRコードのアカウントは登録されていません。");
         public static ApiError UnknownOrganization => new ApiError(-12010, "団体コードまたは所属コードが正しくありません。");
         public static ApiError NotRegistrable => new ApiError(-12020, "このQRコードは登録できません。");
+        public static ApiError UnknownMaterial => new ApiError(-13020, "教材またはユニットが見つかりません。");
         public static ApiError UnknownMaterialCode => new ApiError(-13010, "教材の二次元コードが正しくありません。");
     }
 
@@ -97,12 +98,22 @@ namespace StandIn.Server
             ["/api/account/login"] = AccountApi.Login,
             ["/api/account/device_unlink"] = AccountApi.DeviceUnlink,
             ["/api/account/logout"] = AccountApi.Logout,
+            ["/api/account/my_page"] = AccountApi.MyPage,
             ["/api/auth/agreement"] = AccountApi.Agreement,
             ["/api/organization/check_qr"] = OrganizationApi.CheckQr,
             ["/api/organization/confirm"] = OrganizationApi.Confirm,
             ["/api/organization/confirm2"] = OrganizationApi.Confirm2,
             ["/api/material/qr_info"] = MaterialApi.QrInfo,
             ["/api/material/add"] = MaterialApi.Add,
+            ["/api/material/unit_list"] = StudyApi.MaterialUnitList,
+            ["/api/organization/unit_list"] = StudyApi.OrganizationUnitList,
+            ["/api/organization/lesson_list"] = StudyApi.LessonList,
+        };
+
+        /// <summary>The routes whose requests and answers are not the app's JSON arrays (see RawExchange).</summary>
+        private static readonly Dictionary<string, Func<RawRequest, RawReply>> RawRoutes = new Dictionary<string, Func<RawRequest, RawReply>>
+        {
+            ["/v1/audio/transcriptions"] = TranscriptionApi.Transcribe,
         };
 
         private readonly HttpListener listener;
@@ -176,6 +187,12 @@ namespace StandIn.Server
         {
             HttpListenerRequest http = context.Request;
             string path = http.Url.AbsolutePath;
+            if (RawRoutes.TryGetValue(path, out Func<RawRequest, RawReply> raw))
+            {
+                int status = RawExchange.Handle(context, raw, State);
+                lock (logLock) Log?.WriteLine($"{http.HttpMethod} {path} {status}");
+                return;
+            }
             Reply reply;
             try
             {

@@ -44,7 +44,7 @@ namespace UnityEngine
             ActiveSceneName = "";
             Time.frameCount = 0; QuitRequested = false;
             Random.Reset();
-            AudioSource.Played.Clear(); AndroidJavaObject.Calls.Clear(); CameraFeed.Clear(); Application.OpenedUrls.Clear();
+            AudioSource.Played.Clear(); AndroidJavaObject.Calls.Clear(); CameraFeed.Clear(); MicrophoneFeed.Clear(); Application.OpenedUrls.Clear();
             Application.persistentDataPath = persistentDataPath;
             PlayerPrefs.Load();
             MainThreadId = Thread.CurrentThread.ManagedThreadId;

@@ -78,6 +78,7 @@ namespace Project.Common
         public class GameInfo
         {
             public OrganizationLessonListResponse.ContentCase isOrgCase;
+            public SmallItem smallItem = new SmallItem();
         }
 
         // ---- what the login grants ----

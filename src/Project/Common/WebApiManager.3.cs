@@ -232,6 +232,26 @@ namespace Project.Common
 		}
 		#endregion
 
+		/// <summary>The learner's page: user code, student code and nickname.</summary>
+		public IEnumerator MyPage(Action<GetMyPage, ApiConnection> result, Action<Error> errorHandler = null)
+		{
+			object[] requestParams = new object[0];
+			ApiResult apiResult = null;
+			ApiConnection apiConnection = null;
+			yield return Connect(g_ServerUri + "/api/account/my_page", JsonMapper.ToJson(requestParams), true, true, true, true, true, true, true,
+				(ret, apiRet) => {
+					apiResult = ret;
+					apiConnection = apiRet;
+				},
+				new ErrorHandler(errorHandler, false));
+
+			GetMyPage response = GetMyPage.ParseResult(apiResult);
+			if (response != null && result != null)
+			{
+				result(response, apiConnection);
+			}
+		}
+
 		#region Organization
 		/// <summary>Asks whether a QR login ID is one the organisation issued, for the account type of its code.</summary>
 		public IEnumerator OrganizationCheckQRCode(string loginId, string accountType, Action<OrganizationCheckQRCodeResponse, ApiConnection> result, Action<Error> errorHandler = null)
@@ -599,36 +619,27 @@ namespace Project.Common
 			return string.IsNullOrEmpty(text) ? (DateTime?)null : DateTime.ParseExact(text, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 		}
 
-		/// <summary>The learner's page: nothing of it is read yet beyond its name.</summary>
+		/// <summary>The learner's page: [code, userCode, studentCode, nickName].</summary>
 		public class GetMyPage
 		{
-		}
+			public int responseCode;
+			public string userCode;
+			public string studentCode;
+			public string nickName;
 
-		/// <summary>A unit's lessons and their contents.</summary>
-		public class OrganizationLessonListResponse
-		{
-			/// <summary>The kind of a lesson's content; each value is the content case number the server sends.</summary>
-			public enum ContentCase
+			public static GetMyPage ParseResult(ApiResult result)
 			{
-				READING = 403,
-				PICTURE = 504,
-				NUMBER = 505,
-				PRONUNCIATION = 506,
-				GIVEEXAMPLE = 507,
-				TRANSLATION_Words = 508,
-				TRANSLATION_Sentences = 509,
-				TOEICQUIZ1 = 510,
-				TOEICQUIZ2 = 511,
-				PRACTICE = 612,
-				INTERVIEW = 613,
-				INTRODUCTION = 614,
-				AITALK = 619,
-				ROLEPLAYING = 620,
-				VARIATION = 621,
-				LIGHTNING = 714,
-				LIGHTNINGPICTURE = 716,
-				SENTENCESCRAMBLE = 717,
-				WORDLEARNING = 722,
+				if (result == null || !result.isSuccess)
+				{
+					return null;
+				}
+				return new GetMyPage
+				{
+					responseCode = (int)result.responseCode.Value,
+					userCode = (string)result.responseData[1],
+					studentCode = (string)result.responseData[2],
+					nickName = (string)result.responseData[3],
+				};
 			}
 		}
 
