@@ -325,13 +325,13 @@ public class SutdyHomeLessonListController : MonoBehaviour
                 // The group's count is added to _number only after SetInfo, so each group receives
                 // its own starting number.
                 yield return groupBase.SetInfo(content, medalhist, _variationListOpen, _number);
-                if (contentCase == OrganizationLessonListResponse.ContentCase.PRACTICE || contentCase == OrganizationLessonListResponse.ContentCase.ROLEPLAYING)
+                if (contentCase == OrganizationLessonListResponse.ContentCase.PRACTICE || contentCase == OrganizationLessonListResponse.ContentCase.ROLEPLAYING || contentCase == OrganizationLessonListResponse.ContentCase.WORDLEARNING)
                 {
                     List<OrganizationLessonListResponse.ContentList> sameList = new List<OrganizationLessonListResponse.ContentList>();
-                    // For practice and roleplaying, items sharing a contentID count as one lesson.
-                    // This applies only when the first item's case is 620 or 612; otherwise
-                    // nothing is added.
-                    if (content[0].contentCase == 620 || content[0].contentCase == 612)
+                    // For practice, roleplaying and word learning, items sharing a contentID count as
+                    // one lesson, as StudyHomeLessonContentGroup shows them. This applies only when
+                    // the first item's case is 620, 612 or 722; otherwise nothing is added.
+                    if (content[0].contentCase == 620 || content[0].contentCase == 612 || content[0].contentCase == 722)
                     {
                         for (var i = 0; i < content.Count; i++)
                         {
@@ -365,10 +365,10 @@ public class SutdyHomeLessonListController : MonoBehaviour
             groupBase.transform.SetSiblingIndex(_siblingIndex);
             groupBase.gameObject.SetActive(true);
             yield return groupBase.SetInfo(contents, medalhist, _variationListOpen, _number);
-            if (contentCase == OrganizationLessonListResponse.ContentCase.PRACTICE || contentCase == OrganizationLessonListResponse.ContentCase.ROLEPLAYING)
+            if (contentCase == OrganizationLessonListResponse.ContentCase.PRACTICE || contentCase == OrganizationLessonListResponse.ContentCase.ROLEPLAYING || contentCase == OrganizationLessonListResponse.ContentCase.WORDLEARNING)
             {
                 List<OrganizationLessonListResponse.ContentList> sameList = new List<OrganizationLessonListResponse.ContentList>();
-                if (contents[0].contentCase == 620 || contents[0].contentCase == 612)
+                if (contents[0].contentCase == 620 || contents[0].contentCase == 612 || contents[0].contentCase == 722)
                 {
                     for (var i = 0; i < contents.Count; i++)
                     {
