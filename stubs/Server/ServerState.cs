@@ -62,6 +62,22 @@ namespace StandIn.Server
         public int Id, Case, Lpt, Mode, ExContents;
         public string Title, BandContents;
         public List<int> Characters = new List<int>();
+        public List<QuestionData> Questions = new List<QuestionData>();
+    }
+
+    /// <summary>A question a content's start hands out (see OrganizationStartResponse).</summary>
+    public sealed class QuestionData
+    {
+        public int No, DictionaryId, IsCorrect, IsSelect;
+        public string AnswerSentence, TryAnswer, IsString, IsVoiceText, IsVoiceFile;
+        public List<int> IsIncorrect = new List<int>();
+    }
+
+    /// <summary>A content started and not yet ended: the uuid its start handed out.</summary>
+    public sealed class Study
+    {
+        public string Uuid;
+        public Content Content;
     }
 
     /// <summary>An account's results on a content: how often cleared, and the best medal (1 best … 5; 0 none).</summary>
@@ -103,6 +119,12 @@ namespace StandIn.Server
         public int IsWhisper, KjeAcousticModelFlag, PhonemeSendProbability, AgeConfirmationFlag, AgeSetting, UseBedrockGuardrail;
         public int IsStudentCode, IsStudentCodeInput, IsNickName, IsNickNameInput;
         public Dictionary<int, Progress> Progress = new Dictionary<int, Progress>();
+        /// <summary>AI conversation tickets: regular and extra; Eternal needs none.</summary>
+        public int Tickets, ExTickets;
+        public bool Eternal;
+        public int VoiceRecognition = 1;
+        public int SynthesizedLines;
+        [JsonIgnore] public Study Study;
 
         /// <summary>Paid (the wire's isAzureTTS). Never read from the data file or set by a request: only ServerState.SetPaid sets it.</summary>
         [JsonIgnore] public bool IsAzureTTS { get; internal set; }
@@ -145,6 +167,15 @@ namespace StandIn.Server
                     foreach (Unit u in m.Units)
                         if (u.Id == unitId) return (m, u);
             return (null, null);
+        }
+
+        /// <summary>A content of the materials of the account's affiliations, by id and content case.</summary>
+        public Content ContentOf(Account account, int contentId, int contentCase)
+        {
+            Organization org = Organization(account.Organization);
+            return org?.Affiliations.Where(f => account.Affiliations.Contains(f.Code)).SelectMany(f => f.Materials)
+                .SelectMany(m => m.Units).SelectMany(u => u.Lessons).SelectMany(l => l.Contents)
+                .FirstOrDefault(c => c.Id == contentId && c.Case == contentCase);
         }
 
         /// <summary>The organisation that issued a QR login ID, and the issue; (null, null) when none did.</summary>

@@ -87,6 +87,8 @@ namespace StandIn.Server
         public static ApiError UnknownOrganization => new ApiError(-12010, "団体コードまたは所属コードが正しくありません。");
         public static ApiError NotRegistrable => new ApiError(-12020, "このQRコードは登録できません。");
         public static ApiError UnknownMaterial => new ApiError(-13020, "教材またはユニットが見つかりません。");
+        public static ApiError NoTicket => new ApiError(-14010, "チケットがありません。");
+        public static ApiError NoStudy => new ApiError(-14020, "学習が開始されていません。");
         public static ApiError UnknownMaterialCode => new ApiError(-13010, "教材の二次元コードが正しくありません。");
     }
 
@@ -108,6 +110,10 @@ namespace StandIn.Server
             ["/api/material/unit_list"] = StudyApi.MaterialUnitList,
             ["/api/organization/unit_list"] = StudyApi.OrganizationUnitList,
             ["/api/organization/lesson_list"] = StudyApi.LessonList,
+            ["/api/organization/start"] = LessonApi.Start,
+            ["/api/organization/end"] = LessonApi.End,
+            ["/api/organization/azure_tts_counter"] = LessonApi.AzureTtsCounter,
+            ["/api/setting/voice"] = LessonApi.SettingVoice,
         };
 
         /// <summary>The routes whose requests and answers are not the app's JSON arrays (see RawExchange).</summary>

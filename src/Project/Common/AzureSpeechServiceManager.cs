@@ -43,6 +43,8 @@ namespace Project.Common
         /// <summary>Lines synthesized since the count was last reported (ClearCount).</summary>
         private static int m_synthesisCount;
 
+        public static int SynthesisCount => m_synthesisCount;
+
         /// <summary>The length in seconds of the last line played from a bundle or timed by SetVoicePlayTime.</summary>
         public static float LatestVoicePlayTime { get; private set; }
 

@@ -79,6 +79,7 @@ namespace Project.Common
         {
             public OrganizationLessonListResponse.ContentCase isOrgCase;
             public SmallItem smallItem = new SmallItem();
+            public QuestionInfo questionInfo = new QuestionInfo();
         }
 
         // ---- what the login grants ----
