@@ -17,6 +17,7 @@ public class Boot : MonoBehaviour
             singletons.AddComponent<DataManager>();
             singletons.AddComponent<SoundManager>();
             singletons.AddComponent<WebApiManager>();
+            singletons.AddComponent<Font_Ctr>();
         }
 
         SceneChanger.LoadScene(SceneChanger.Scene.Title, SceneChanger.TransType.Loading);
