@@ -114,6 +114,9 @@ namespace StandIn.Server
             ["/api/organization/end"] = LessonApi.End,
             ["/api/organization/azure_tts_counter"] = LessonApi.AzureTtsCounter,
             ["/api/setting/voice"] = LessonApi.SettingVoice,
+            ["/api/studymap/major"] = StudyMapApi.Major,
+            ["/api/studymap/medium"] = StudyMapApi.Medium,
+            ["/api/studymap/small"] = StudyMapApi.Small,
         };
 
         /// <summary>The routes whose requests and answers are not the app's JSON arrays (see RawExchange).</summary>

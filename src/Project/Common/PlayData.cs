@@ -37,6 +37,8 @@ namespace Project.Common
         public bool isCreateGeneral;
         public TttleSelectedPlayMode isTitleSelectedPlayMode = TttleSelectedPlayMode.Non;
         public ConnectionType isConnectionType = ConnectionType.Local;
+        /// <summary>A debug switch: the study map asks the server nothing.</summary>
+        public bool isConnectDebug;
 
         // ---- account ----
         public int DataVersion = 1;
