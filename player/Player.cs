@@ -145,6 +145,8 @@ public class Player
         if (slider != null) sb.Append($" <slider {slider.value:0.##}>");
         var image = go.GetComponent<Image>();
         if (image != null && image.sprite != null) sb.Append($" (image {image.sprite.name})");
+        var line = go.GetComponent<LineRenderer>();
+        if (line != null) sb.Append($" (line of {line.positionCount} points)");
         var raw = go.GetComponent<RawImage>();
         if (raw != null && raw.texture != null) sb.Append($" (image {raw.texture.name})");
         return sb.ToString();

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Linq;
 using Project.Common;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Project.OrganizationRegist
@@ -20,14 +21,42 @@ namespace Project.OrganizationRegist
         [SerializeField] private Transform _classListContent = default;
         [SerializeField] private Button _classButtonPrefab = default;
         [SerializeField] private Button _backButton = default;
+        [SerializeField] private Button _cameraButton = default;
 
         private bool _isReading;
 
         private void Awake()
         {
+            ListenToReader();
+            _backButton.onClick.AddListener(() => SceneChanger.LoadScene(
+                SceneManager.GetActiveScene().name == "MaterialAddQR" ? SceneChanger.Scene.OrganizationRegistList : SceneChanger.Scene.Title,
+                SceneChanger.TransType.Loading));
+            _cameraButton.onClick.AddListener(OpenCameraChange);
+        }
+
+        private void ListenToReader()
+        {
             _qrReader.readSuccess.AddListener(result => StartCoroutine(LoginWithQR(result)));
             _qrReader.readMaterialHashSuccess.AddListener(hash => StartCoroutine(AddTeachingMaterial(hash)));
-            _backButton.onClick.AddListener(() => SceneChanger.LoadScene(SceneChanger.Scene.Title, SceneChanger.TransType.Loading));
+        }
+
+        /// <summary>The camera picker: one button a camera; a pick opens that camera for the reader.</summary>
+        private void OpenCameraChange()
+        {
+            CameraChange cameraChange = ResourceAccessor.GetPrefab("camera_change", GameObject.Find("uGuiCanvas").transform).GetComponentInChildren<CameraChange>();
+            cameraChange.Open(WebCamTexture.devices.Select(x => x.name).ToArray(), ChangeCamera, _qrReader._deviceName);
+        }
+
+        /// <summary>The reader opens its camera when it starts, so a new reader starts with the device picked.</summary>
+        private void ChangeCamera(string deviceName)
+        {
+            _qrReader.WebCamStop();
+            _qrReader.SetDeviceName(deviceName);
+            QRReaderController reader = Instantiate(_qrReader, _qrReader.transform.parent);
+            reader.name = _qrReader.name;
+            Destroy(_qrReader.gameObject);
+            _qrReader = reader;
+            ListenToReader();
         }
 
         /// <summary>The QR reader of the older registration screen.</summary>

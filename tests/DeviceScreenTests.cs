@@ -1,0 +1,30 @@
+using Project.OrganizationRegist;
+using UnityEngine;
+using Xunit;
+
+/// <summary>J33, J34: the letter-writing strokes and the camera picker of the QR screen.</summary>
+public class DeviceScreenTests
+{
+    [Fact]
+    public void CameraPickOpensThatCameraForTheReader()
+    {
+        using var app = new App();
+        var picker = app.Run("wait 3\ntap _qrLoginButton\nwait 3\ntap _cameraButton\nwait 1\nshow");
+        Assert.Contains("\"Front Camera\"", picker);
+        app.Run("tap Camera(Clone)\nwait 1\ntap Camera(Clone)\nwait 1");
+        Assert.Equal("Front Camera", Object.FindObjectOfType<QRReaderController>()._deviceName);
+        Assert.Single(Object.FindObjectsOfType<QRReaderController>());
+    }
+
+    [Fact]
+    public void LetterIsDrawnStrokeByStrokeFromItsSample()
+    {
+        using var app = new App();
+        var early = app.Run("wait 3\nload WriteWordsGame\nwait 1\ntap b\nwait 0.7\nshow");
+        Assert.Contains("Stroke (line of", early);
+        Assert.DoesNotContain("line of 19 points", early);
+        var drawn = app.Run("wait 3\nshow");
+        Assert.Contains("Stroke (line of 11 points)", drawn);
+        Assert.Contains("Stroke (line of 19 points)", drawn);
+    }
+}
