@@ -180,6 +180,13 @@ namespace StandIn.Server
 
         public bool CloseSession(string sessionId) => sessionId != null && sessions.Remove(sessionId);
 
+        /// <summary>Deletes the account and ends its sessions.</summary>
+        public void Delete(Account account)
+        {
+            foreach (string id in sessions.Where(s => s.Value == account).Select(s => s.Key).ToList()) sessions.Remove(id);
+            data.Accounts.Remove(account);
+        }
+
         private readonly Dictionary<string, Queue<ApiError>> failures = new Dictionary<string, Queue<ApiError>>();
 
         /// <summary>For tests only: the next request of the path is answered [code, message] instead.</summary>

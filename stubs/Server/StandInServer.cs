@@ -99,6 +99,8 @@ namespace StandIn.Server
             ["/api/account/device_unlink"] = AccountApi.DeviceUnlink,
             ["/api/account/logout"] = AccountApi.Logout,
             ["/api/account/my_page"] = AccountApi.MyPage,
+            ["/api/account/update_profile"] = ProfileApi.UpdateProfile,
+            ["/api/auth/delete_account"] = ProfileApi.DeleteAccount,
             ["/api/auth/agreement"] = AccountApi.Agreement,
             ["/api/organization/check_qr"] = OrganizationApi.CheckQr,
             ["/api/organization/confirm"] = OrganizationApi.Confirm,
@@ -114,6 +116,7 @@ namespace StandIn.Server
         private static readonly Dictionary<string, Func<RawRequest, RawReply>> RawRoutes = new Dictionary<string, Func<RawRequest, RawReply>>
         {
             ["/v1/audio/transcriptions"] = TranscriptionApi.Transcribe,
+            ["/store/subscriptions"] = StoreApi.Subscriptions,
         };
 
         private readonly HttpListener listener;

@@ -1,11 +1,14 @@
 // Stand-in for the Unity engine's Resources and its asset types without art: prefabs come from the host's
-// prefab table, text assets from the data folder (data/Resources/PATH.*); art that isn't there (sprites,
-// textures, clips, fonts) is a blank placeholder named after its path.
+// prefab table, text assets from the data folder (data/Resources/PATH.*), a ScriptableObject asset from its
+// data file (data/Resources/PATH.json: its serialized fields, a reference to art given by the art's name); art
+// that isn't there (sprites, textures, clips, fonts) is a blank placeholder named after its path.
 using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
 {
@@ -20,6 +23,7 @@ namespace UnityEngine
             if (prefab != null && typeof(Component).IsAssignableFrom(type)) return prefab.GetComponent(type);
             var file = Assets.FindFile(Path.Combine(Application.dataPath, "Resources"), path);
             if (file != null && (type == typeof(Object) || type == typeof(TextAsset))) return Assets.Text(file);
+            if (file != null && typeof(ScriptableObject).IsAssignableFrom(type)) return Assets.Scriptable(file, type);
             if (Assets.IsArt(type)) return Assets.Blank(type, Path.GetFileName(path));
             return null;
         }
@@ -73,5 +77,47 @@ namespace UnityEngine
         }
 
         internal static TextAsset Text(string file) => new TextAsset { name = Path.GetFileNameWithoutExtension(file), m_Bytes = File.ReadAllBytes(file) };
+
+        /// <summary>A ScriptableObject asset from its data file: a JSON object of its serialized fields (an enum by
+        /// its name or number); a reference to art is the art's name, a blank placeholder of that name.</summary>
+        internal static Object Scriptable(string file, Type type)
+        {
+            var asset = (ScriptableObject)Activator.CreateInstance(type, true);
+            asset.name = Path.GetFileNameWithoutExtension(file);
+            var serializer = JsonSerializer.Create(new JsonSerializerSettings
+            {
+                ContractResolver = new SerializedFields(),
+                Converters = { new ArtByName() },
+                MissingMemberHandling = MissingMemberHandling.Ignore,
+            });
+            using (var reader = new JsonTextReader(new StringReader(File.ReadAllText(file)))) serializer.Populate(reader, asset);
+            return asset;
+        }
+
+        /// <summary>The fields Unity serializes (public or [SerializeField]), no properties.</summary>
+        sealed class SerializedFields : DefaultContractResolver
+        {
+            protected override System.Collections.Generic.IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
+            {
+                var fields = new System.Collections.Generic.List<JsonProperty>();
+                for (var t = type; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(SceneBuilder.IsSerialized))
+                    {
+                        var property = CreateProperty(f, MemberSerialization.Fields);
+                        property.Readable = property.Writable = true;
+                        fields.Add(property);
+                    }
+                return fields;
+            }
+        }
+
+        /// <summary>Art given by its name: a blank placeholder of that name.</summary>
+        sealed class ArtByName : JsonConverter
+        {
+            public override bool CanConvert(Type objectType) => IsArt(objectType);
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) =>
+                reader.TokenType == JsonToken.String ? Blank(objectType, (string)reader.Value) : null;
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => writer.WriteValue(((Object)value)?.name);
+        }
     }
 }

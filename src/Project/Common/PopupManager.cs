@@ -54,6 +54,11 @@ namespace Project.Common
         public static GameObject GetEnvision_OkCancelSmallBluePopup(Transform parent = null) => Get("OkCancelSmallBlue", "envision_okcancel_small_blue_popup", parent);
         public static GameObject GetEnvision_OkCancelSmallPopup() => Get("OkCancelSmall", "envision_okcancel_small_popup");
         public static GameObject GetEnvision_OkMediumPopup() => Get("OkMedium", "envision_ok_medium_popup");
+        public static GameObject GetEnvision_PurchasePopup() => Get("Purchase", "envision_purchase_popup");
+        public static GameObject GetEnvision_StudentCodeChangePopup() => Get("StudentCodeChange", "envision_mypage_studentcodechange_popup");
+        public static GameObject GetEnvision_UserNameChangePopup() => Get("UserNameChange", "envision_mypage_usernamechange_popup");
+        public static GameObject GetEnvision_HomeUserRegistrationPopup() => Get("HomeUserRegistration", "envision_home_user_registration_popup");
+        public static GameObject GetOrganizationUserInputPopup() => Get("OrganizationUserInput", "organization_user_input_popup");
         public static GameObject GetEnvision_SpeechOkCancelSmallPopup() => Get("SpeechOkCancelSmall", "envision_speech_okcancel_small_popup");
         public static GameObject GetEnvision_StudyRetirePopup() => Get("StudyRetire", "envision_study_retire_popup");
         public static GameObject GetEnvision_TutorialPopup(Transform parent) => Get("Tutorial", "envision_tutorial_popup", parent);
@@ -107,5 +112,10 @@ namespace Project.Common
         public static void ReleasePopupEnvision_OkcancelBlueSmall() => Release("OkCancelSmallBlue");
         public static void ReleasePopupEnvision_OkMedium() => Release("OkMedium");
         public static void ReleasePopupEnvision_Tutorial() => Release("Tutorial");
+        public static void ReleasePopupEnvision_Purchase() => Release("Purchase");
+        public static void ReleasePopupEnvision_StudentCodeChange() => Release("StudentCodeChange");
+        public static void ReleasePopupEnvision_UserNameChange() => Release("UserNameChange");
+        public static void ReleasePopupEnvision_HomeUserRegistration() => Release("HomeUserRegistration");
+        public static void ReleasePopupOrganizationUserInput() => Release("OrganizationUserInput");
     }
 }

@@ -1,6 +1,6 @@
-// Stand-in for the Unity engine's UI controls: Selectable, Button, Toggle, Slider. They keep their state and
-// fire their events; a click (from the host's PointerInput) presses a Button or flips a Toggle when it is
-// active and interactable.
+// Stand-in for the Unity engine's UI controls: Selectable, Button, Toggle (and its ToggleGroup), Slider. They
+// keep their state and fire their events; a click (from the host's PointerInput) presses a Button or flips a
+// Toggle when it is active and interactable.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -43,19 +43,37 @@ namespace UnityEngine.UI
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
         [SerializeField] bool m_IsOn;
+        [SerializeField] ToggleGroup m_Group;
         [SerializeField] ToggleEvent m_OnValueChanged = new ToggleEvent();
 
         public ToggleEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        /// <summary>Setting a different value fires onValueChanged.</summary>
+        public ToggleGroup group { get => m_Group; set => m_Group = value; }
+        /// <summary>Setting a different value fires onValueChanged; turning on turns the group's other toggles off.</summary>
         public bool isOn
         {
             get => m_IsOn;
-            set { if (m_IsOn == value) return; m_IsOn = value; m_OnValueChanged.Invoke(value); }
+            set
+            {
+                if (m_IsOn == value) return;
+                m_IsOn = value;
+                if (value && m_Group != null) m_Group.NotifyToggleOn(this);
+                m_OnValueChanged.Invoke(value);
+            }
         }
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (IsActive() && interactable) isOn = !isOn;
+        }
+    }
+
+    /// <summary>Keeps one of its toggles on: a toggle of the group turned on turns the group's other active toggles off.</summary>
+    public class ToggleGroup : UIBehaviour
+    {
+        internal void NotifyToggleOn(Toggle toggle)
+        {
+            foreach (Toggle other in FindObjectsOfType<Toggle>())
+                if (other != toggle && other.group == this) other.isOn = false;
         }
     }
 
