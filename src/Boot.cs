@@ -20,6 +20,8 @@ public class Boot : MonoBehaviour
             singletons.AddComponent<Font_Ctr>();
         }
 
+        // A logout ends back here: the next login is a login again, not a logout's re-login.
+        PlayData.Instance.isLogOut = false;
         SceneChanger.LoadScene(SceneChanger.Scene.Title, SceneChanger.TransType.Loading);
     }
 }
