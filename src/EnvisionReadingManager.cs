@@ -217,7 +217,18 @@ public class EnvisionReadingManager : EnvisionSayItManager
            OKボタンや矢印ボタンで次へ進む     
         */
 
+        // 画面（メインプレハブ・背景・キャラ）を作る（最初の文のとき）
+        if (m_scenarioCtrl == null)
+        {
+            yield return CreateScreen();
+        }
+
         int questionNo = PlayData.Instance.QuestionNo;
+        // 文の行と、辞書・お手本音声のID
+        m_questionDetails = GetQuestionDetails(questionNo);
+        m_packId = PlayData.Instance.PlayGameId;
+        m_questionNo = questionNo;
+        m_juliusIndex = questionNo - 1;
 
 
         Debug.Log("短文読み上げ パターン " + m_questionDetails.pattern.ToString() + " 模倣モード  文章");
@@ -258,6 +269,24 @@ public class EnvisionReadingManager : EnvisionSayItManager
             m_scenarioCtrl.SetRecordBtShow(true);
             isStatusChange = true;
             m_scenarioCtrl.IsJuliusRestart = true;
+        }
+
+        // 次の文へ（次へボタン）。isMaxCntは最後の文の次の番号（辞書のない最初の番号）。最後の文のあとはレッスン終了
+        while (!isNext)
+        {
+            yield return null;
+        }
+        yield return CheckRepaetNext();
+        if (questionNo + 1 < isMaxCnt)
+        {
+            PlayData.Instance.QuestionNo = questionNo + 1;
+            isNext = false;
+            isSuccess = false;
+            StartCommandCoroutine();
+        }
+        else
+        {
+            yield return EndScenario();
         }
     }
 

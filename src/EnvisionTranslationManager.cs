@@ -295,6 +295,21 @@ public class EnvisionTranslationManager : EnvisionSayItManager
     /// </summary>
     private IEnumerator ExecuteTranslationCommand()
     {
+        // 画面（メインプレハブ・背景・キャラ）を作る
+        yield return CreateScreen();
+
+        // 出題リスト：問題ごとにcsvの行を取得する（ループ内の行の取得がm_questionDetailListを詰め直すので、別のリストに持つ）
+        m_packId = PlayData.Instance.PlayGameId;
+        List<Project.Common.QuestionDetails> questionDetailList = new List<Project.Common.QuestionDetails>();
+        foreach (Project.Common.Question que in PlayData.Instance.PlayGameInfo.questionInfo.questionList)
+        {
+            Project.Common.QuestionDetails details = GetQuestionDetails(m_packId, que.dictionaryId);
+            if (details != null)
+            {
+                questionDetailList.Add(details);
+            }
+        }
+
         //初期処理
         //ゴール先生が指定したモーションを実行
         foreach (string charName in ModelManager.GetLoadedCharName())
@@ -303,12 +318,16 @@ public class EnvisionTranslationManager : EnvisionSayItManager
         }
 
         m_scenarioCtrl.ChangeMicStatus(EnvisionSayItController.MicStatus.justawait);
-        for (int i = 0; i < m_questionDetailList.Count; ++i)
+        for (int i = 0; i < questionDetailList.Count; ++i)
         {
             // wordId is used as the question number and is matched against dictionaryId below.
-            m_questionDetails = m_questionDetailList[i];
+            m_questionDetails = questionDetailList[i];
             m_questionNo = m_questionDetails.wordId;
             m_questionCount = i;
+            // 問題の辞書・csvの行・お手本音声のID、結果を記録する問題
+            m_dictId = m_questionNo;
+            m_juliusIndex = i;
+            PlayData.Instance.QuestionNo = i + 1;
 
             PlayData.Instance.startTime = DateTime.Now;
             // m_baka limits the extra round to one. The first question can be asked a second time
@@ -363,6 +382,13 @@ public class EnvisionTranslationManager : EnvisionSayItManager
             else if (PlayData.Instance.SelectedSayItMode == PlayData.SayItMode.Check)
                 yield return CheckModeProccess(m_questionNo, m_answerText);
 
+                // 次へ（Repeatは次へボタン、Quiz・Checkは判定のあと）を待ち、キャラを戻す
+                while (!isNext)
+                {
+                    yield return null;
+                }
+                yield return CheckRepaetNext();
+
                 // ※	既に目標値をクリアした場合は、次のノルマを設定した上で、引き続き実行を促す。
                 if (PlayData.Instance.TargetPoint > 0 && PlayData.Instance.Score >= PlayData.Instance.TargetPoint)
                 {
@@ -407,6 +433,9 @@ public class EnvisionTranslationManager : EnvisionSayItManager
                 break;
             }
         }
+
+        // レッスン終了：結果を送ってリザルトへ
+        yield return EndScenario();
     }
 
     /// <summary>

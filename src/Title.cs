@@ -14,6 +14,8 @@ public class Title : MonoBehaviour
 
     private void Start()
     {
+        // The ways in are the organisation's: its mode (the study home, the lessons' start and end) starts here.
+        PlayData.Instance.InitOrganization();
         _qrLoginButton.onClick.AddListener(() => SceneChanger.LoadScene(SceneChanger.Scene.OrganizationRegistTitle, SceneChanger.TransType.Loading));
         _idPasswordLoginButton.onClick.AddListener(() => SceneChanger.LoadScene(SceneChanger.Scene.InputLogin, SceneChanger.TransType.Loading));
         if (!UserDataSave.Instance.IsAccountCountNone())

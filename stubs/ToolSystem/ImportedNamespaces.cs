@@ -1,4 +1,3 @@
 // Stand-in for the maker's ToolSystem namespaces that the app imports without using a type from them
-// (ToolSystem.Network, ToolSystem.Unity): a namespace exists once it holds a type.
+// (ToolSystem.Network): a namespace exists once it holds a type.
 namespace ToolSystem.Network { public static class ImportedNamespace { } }
-namespace ToolSystem.Unity { public static class ImportedNamespace { } }

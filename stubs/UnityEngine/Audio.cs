@@ -25,6 +25,25 @@ namespace UnityEngine
             m_Samples = m_Data.Length / m_Channels;
         }
 
+        /// <summary>A clip of lengthSamples frames of silence, to fill with SetData.</summary>
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            return new AudioClip(name, new float[Math.Max(0, lengthSamples) * Math.Max(1, channels)], channels, frequency);
+        }
+
+        /// <summary>Writes interleaved samples from the frame offsetSamples on (those past the end are dropped).</summary>
+        public bool SetData(float[] data, int offsetSamples)
+        {
+            if (data == null) return false;
+            if (m_Data == null) m_Data = new float[m_Samples * m_Channels];
+            int start = offsetSamples * m_Channels;
+            for (int i = 0; i < data.Length && start + i < m_Data.Length; i++)
+            {
+                if (start + i >= 0) m_Data[start + i] = data[i];
+            }
+            return true;
+        }
+
         public float length => (float)m_Samples / m_Frequency;
         public int samples => m_Samples;
         public int channels => m_Channels;

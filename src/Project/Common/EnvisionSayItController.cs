@@ -127,6 +127,8 @@ namespace Project.Common
         private Text m_envJapaneseText;
         [SerializeField]
         private Transform m_charImagePos;
+        [SerializeField]
+        private string m_defaultMotionName = "F01W01";
         private bool isModeChangeButtonDown;
         private bool isMenuOpening;
         private bool isMenuClosing;
@@ -416,6 +418,17 @@ namespace Project.Common
             get
             {
                 return m_charImagePos;
+            }
+        }
+
+        /// <summary>
+        /// 開始時のモーション
+        /// </summary>
+        public string DefaultMotionName
+        {
+            get
+            {
+                return m_defaultMotionName;
             }
         }
 

@@ -173,6 +173,39 @@ namespace Project.Common
 
         protected bool isNext = false;
 
+        /// <summary>出題中の問題（0から）</summary>
+        protected int m_questionCount;
+
+        /// <summary>最初の問題をもう一度出したか（1回まで）</summary>
+        protected int m_baka;
+
+        /// <summary>発話を受け付けているか</summary>
+        protected bool isPlayOK;
+
+        /// <summary>選択肢を選んだか</summary>
+        protected bool isChoice;
+
+        /// <summary>解答欄を空欄にしているか</summary>
+        protected bool isBlankAc;
+
+        /// <summary>出題文</summary>
+        protected string m_questionText;
+
+        /// <summary>正解コード（問題csvのchoice）</summary>
+        protected string m_rightAnswerCode;
+
+        /// <summary>解答文（出題中の問題の英語解答）</summary>
+        protected string m_answerText
+        {
+            get
+            {
+                return m_questionDetails == null ? "" : m_questionDetails.answerEn;
+            }
+        }
+
+        /// <summary>二巡目のトレーニングを伝える先（あれば）</summary>
+        protected EnvisionScenarioManager _EnvisionScenarioManager;
+
         /// <summary>RolePlayApiData</summary>
         private RoleplayApiData isRolePlayApiData;
 
@@ -1726,6 +1759,99 @@ namespace Project.Common
                 isSpeak = false;
             }
             yield return new WaitForSeconds(1f);
+        }
+
+        /// <summary>
+        /// クイズモード：制限時間内に答える。正解で次へ、時間切れ・スキップは不正解として解答を見せて次へ
+        /// </summary>
+        /// <param name="answerText">解答文</param>
+        /// <returns></returns>
+        protected IEnumerator QuizModeProccess(string answerText)
+        {
+            // 制限時間の初期化
+            m_timeCounter = 0.0f;
+            isTimeOut = false;
+            isSkip = false;
+            isCheckJulius = false;
+            m_scenarioCtrl.TimerText.text = m_timeLimit.ToString();
+            m_scenarioCtrl.SetQuizAnswerObj(false);
+            m_scenarioCtrl.GetQuizAnswerTextEN().text = answerText;
+            m_scenarioCtrl.GetQuizAnswerTextJP().text = m_questionDetails.answerJp;
+
+            Debug.Log("初回発話処理に入った : Quiz");
+            EnabeleDictAndStartJulius(m_questionNo);
+            isRecording = true;
+            isPlayOK = true;
+            // 発話状態でJuliusと制限時間が始まる
+            SetStatus(Status.Speak);
+            m_scenarioCtrl.EnvisionSetButtonInteractable(true);
+
+            // 正解・時間切れ・スキップまで待つ
+            yield return WaitingForInput();
+            isPlayOK = false;
+            Debug.Log("初回発話処理を抜けた : Quiz");
+
+            if (isSuccess)
+            {
+                yield return QuizNext();
+            }
+            else
+            {
+                // 時間切れ・スキップは不正解
+                PlayData.Instance.Score = -1;
+                m_scenarioCtrl.SetQuizAnswerObj(true);
+                yield return FailedQuestionProccess();
+            }
+
+            isNext = true;
+            ReStartScenario();
+        }
+
+        /// <summary>
+        /// チェックモード：お手本なしで発話し、判定を見せて次へ
+        /// </summary>
+        /// <param name="questionNo">出題NO</param>
+        /// <param name="answerText">解答文</param>
+        /// <returns></returns>
+        protected IEnumerator CheckModeProccess(int questionNo, string answerText)
+        {
+            m_textControl.SetText(m_scenarioCtrl.GetUpperTalkTextEn(), answerText);
+
+            Debug.Log("初回発話処理に入った : Check");
+            EnabeleDictAndStartJulius(questionNo);
+            isRecording = true;
+            isPlayOK = true;
+            SetStatus(Status.Speak);
+            m_scenarioCtrl.EnvisionSetButtonInteractable(true);
+            while (!isSpeak && !isNext)
+            {
+                yield return null;
+            }
+            isPlayOK = false;
+            Debug.Log("初回発話処理を抜けた : Check");
+            m_scenarioCtrl.ChangeMicStatus(EnvisionSayItController.MicStatus.justawait);
+            if (isSpeak && !isSuccess)
+            {
+                StartCoroutine(FailedQuestionProccess());
+            }
+            yield return StopJulius();
+
+            // 判定を見せてから次へ（チェックモードには録音し直しも次へボタンもない）
+            yield return new WaitForSeconds(2f);
+            isNext = true;
+            ReStartScenario();
+        }
+
+        /// <summary>
+        /// デバッグビルドのログ
+        /// </summary>
+        /// <param name="message"></param>
+        protected void DebugLog(string message)
+        {
+            if (PlayData.Instance.isDebugBuild)
+            {
+                Debug.Log(message);
+            }
         }
 
         protected IEnumerator GetPlayTimeForScoringFluency(string voiceText, Action<Single> resultCallback)

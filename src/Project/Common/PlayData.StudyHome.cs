@@ -31,6 +31,10 @@ namespace Project.Common
             PlayGameInfo.isOrgCase = (OrganizationLessonListResponse.ContentCase)content.contentCase;
             PlayGameInfo.smallItem.id = content.contentID;
             PlayGameInfo.smallItem.smallItemName = content.title;
+            // How the content is played: its mode and its stage (lpt).
+            PlayGameInfo.trainingInfo.sayItMode = (SayItMode)content.mode;
+            SelectedSayItMode = PlayGameInfo.trainingInfo.sayItMode;
+            LPTMode = (LPT)content.lpt;
         }
 
         /// <summary>Makes a variation of a content the one to play.</summary>

@@ -75,7 +75,7 @@ namespace Project.Common
         public AiTalkGameEndApiRequest AiTalkGameEndApiRequest;
 
         /// <summary>The lesson content being played.</summary>
-        public class GameInfo
+        public partial class GameInfo
         {
             public OrganizationLessonListResponse.ContentCase isOrgCase;
             public SmallItem smallItem = new SmallItem();

@@ -189,6 +189,8 @@ namespace Project.Common
 				public int contentID;
 				public int contentCase;
 				public string title;
+				/// <summary>The content this variation extends (0: none).</summary>
+				public int exContents;
 			}
 
 			/// <summary>The best medal the learner has won on a content.</summary>
