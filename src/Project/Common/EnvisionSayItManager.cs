@@ -1772,6 +1772,7 @@ namespace Project.Common
             m_timeCounter = 0.0f;
             isTimeOut = false;
             isSkip = false;
+            isPartSkip = false;
             isCheckJulius = false;
             m_scenarioCtrl.TimerText.text = m_timeLimit.ToString();
             m_scenarioCtrl.SetQuizAnswerObj(false);
@@ -1786,7 +1787,15 @@ namespace Project.Common
             SetStatus(Status.Speak);
             m_scenarioCtrl.EnvisionSetButtonInteractable(true);
 
-            // 正解・時間切れ・スキップまで待つ
+            // 正解・時間切れ・スキップまで待つ。発話したら（不正解でも）スキップできる
+            while (!isTimeOut && !isSkip && !isNext)
+            {
+                if (JuliusManager.IsRecording())
+                {
+                    isSpeak = true;
+                }
+                yield return null;
+            }
             yield return WaitingForInput();
             isPlayOK = false;
             Debug.Log("初回発話処理を抜けた : Quiz");
@@ -1836,8 +1845,10 @@ namespace Project.Common
             }
             yield return StopJulius();
 
-            // 判定を見せてから次へ（チェックモードには録音し直しも次へボタンもない）
+            // 判定を見せてから次へ（チェックモードには録音し直しも次へボタンもないので、次へボタンと同じく発話済みを解く）
             yield return new WaitForSeconds(2f);
+            m_scenarioCtrl.IsSpeakOver = false;
+            m_scenarioCtrl.IsClickRecording = false;
             isNext = true;
             ReStartScenario();
         }

@@ -12,7 +12,7 @@ namespace Project.Common
     public static class PopupManager
     {
         private const string PATH = "Popup/";
-        /// <summary>The slot of the generic popups (the empty middle one, the small OK one, the error).</summary>
+        /// <summary>The slot of the generic popups (the empty middle one, the small OK one, the error, the practice screen's quit confirmation), which ReleasePopup closes.</summary>
         private const string GENERIC = "Popup";
 
         private static readonly Dictionary<string, GameObject> m_popups = new Dictionary<string, GameObject>();
@@ -54,7 +54,7 @@ namespace Project.Common
         public static GameObject GetEnvision_OkCancelSmallBluePopup(Transform parent = null) => Get("OkCancelSmallBlue", "envision_okcancel_small_blue_popup", parent);
         public static GameObject GetEnvision_OkCancelSmallPopup() => Get("OkCancelSmall", "envision_okcancel_small_popup");
         public static GameObject GetEnvision_OkMediumPopup() => Get("OkMedium", "envision_ok_medium_popup");
-        public static GameObject GetEnvision_SpeechOkCancelSmallPopup() => Get("SpeechOkCancelSmall", "envision_speech_okcancel_small_popup");
+        public static GameObject GetEnvision_SpeechOkCancelSmallPopup() => Get(GENERIC, "envision_speech_okcancel_small_popup");
         public static GameObject GetEnvision_StudyRetirePopup() => Get("StudyRetire", "envision_study_retire_popup");
         public static GameObject GetEnvision_TutorialPopup(Transform parent) => Get("Tutorial", "envision_tutorial_popup", parent);
         public static GameObject GetLogOutPopup() => Get("LogOut", "envision_logout_popup");
