@@ -57,9 +57,10 @@ public class SpeakingTests
 
         app.Run("tap m_cancelButton\nwait 3");
         Assert.Equal("StudyHome", app.Scene);
+        Assert.True(Shown("Content1"));
 
         // A reading counts its sentences' dictionaries.
-        var reading = app.Run("tap Lesson1\nwait 2\ntap Content3/_button\nwait 3\nshow");
+        var reading = app.Run("tap Content3/_button\nwait 3\nshow");
         Assert.Contains("m_titleText \"Reading\"", reading);
         Assert.Contains("m_questionNumText \"全 3 問\"", reading);
         app.Run("tap m_okButton\nwait 8");
