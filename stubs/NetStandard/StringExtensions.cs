@@ -6,3 +6,9 @@ namespace System
         public static bool Contains(this string text, string value, StringComparison comparisonType) => text.IndexOf(value, comparisonType) >= 0;
     }
 }
+
+/// <summary>string.Split(char, StringSplitOptions), in the global namespace because Unity's callers have it as a string member without importing System.</summary>
+public static class NetStandardStringSplitExtensions
+{
+    public static string[] Split(this string text, char separator, System.StringSplitOptions options) => text.Split(new[] { separator }, options);
+}

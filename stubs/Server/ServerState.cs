@@ -84,6 +84,8 @@ namespace StandIn.Server
     public sealed class Progress
     {
         public int ClearCnt, Medal;
+        /// <summary>A general user's best score of a mini game.</summary>
+        public int HighScore;
     }
 
     /// <summary>The hash of a material QR code an organisation issued, and the teaching materials it adds.</summary>

@@ -114,6 +114,9 @@ namespace StandIn.Server
             ["/api/organization/end"] = LessonApi.End,
             ["/api/organization/azure_tts_counter"] = LessonApi.AzureTtsCounter,
             ["/api/setting/voice"] = LessonApi.SettingVoice,
+            ["/api/minigame/end2_org"] = VocabularyApi.End2Org,
+            ["/api/minigame/end2"] = VocabularyApi.End2,
+            ["/api/minigame/retire"] = VocabularyApi.Retire,
         };
 
         /// <summary>The routes whose requests and answers are not the app's JSON arrays (see RawExchange).</summary>

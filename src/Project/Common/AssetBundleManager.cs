@@ -25,6 +25,12 @@ namespace Project.Common
 
         public AssetBundleInfoList isAssetBundleInfoList => m_infoList ??= JsonUtility.FromJson<AssetBundleInfoList>(Resources.Load<TextAsset>("AssetBundleInfo").text);
 
+        /// <summary>Starts with no bundle loaded.</summary>
+        public void Initialize()
+        {
+            ClearAssetBundle(false);
+        }
+
         /// <summary>The loaded bundle of that name, loading it first; null when there is none.</summary>
         public AssetBundle GetAssetBundle(string name)
         {

@@ -31,7 +31,8 @@ namespace Project.Common
 
         public Category isPageTop = Category.Non;
         public LanguageType Language = LanguageType.Japanese;
-        public bool isOrganization;
+        /// <summary>The organisation's learning (study home, ResultORG); no code sets it back, and InitOrganization restores it.</summary>
+        public bool isOrganization = true;
         public bool IsEnvisionFlag;
         public bool isGeneralMode;
         public bool isCreateGeneral;
@@ -75,7 +76,7 @@ namespace Project.Common
         public AiTalkGameEndApiRequest AiTalkGameEndApiRequest;
 
         /// <summary>The lesson content being played.</summary>
-        public class GameInfo
+        public partial class GameInfo
         {
             public OrganizationLessonListResponse.ContentCase isOrgCase;
             public SmallItem smallItem = new SmallItem();

@@ -76,12 +76,12 @@ namespace Project.Common
             return popup;
         }
 
-        /// <summary>An error message; OK runs okAction, or closes the popup when there is none.</summary>
-        public static void ShowErrorPopup(string message, UnityAction okAction = null, Transform parent = null)
+        /// <summary>An error message; OK runs negativePressEvent, or closes the popup when there is none; a cancel button, where the popup has one, runs positivePressEvent.</summary>
+        public static void ShowErrorPopup(string bodyText, UnityAction negativePressEvent = null, UnityAction positivePressEvent = null)
         {
-            GameObject popup = Get(GENERIC, "popup_error", parent);
+            GameObject popup = Get(GENERIC, "popup_error");
             m_isError = true;
-            popup.GetComponent<Envision_PopupController>().DataRepair("エラー", null, message, okAction ?? ReleasePopup);
+            popup.GetComponent<Envision_PopupController>().DataRepair("エラー", null, bodyText, negativePressEvent ?? ReleasePopup, positivePressEvent);
         }
 
         public static bool IsExistPopUp()
