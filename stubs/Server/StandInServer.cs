@@ -119,6 +119,9 @@ namespace StandIn.Server
             ["/api/studymap/major"] = StudyMapApi.Major,
             ["/api/studymap/medium"] = StudyMapApi.Medium,
             ["/api/studymap/small"] = StudyMapApi.Small,
+            ["/api/minigame/end2_org"] = VocabularyApi.End2Org,
+            ["/api/minigame/end2"] = VocabularyApi.End2,
+            ["/api/minigame/retire"] = VocabularyApi.Retire,
         };
 
         /// <summary>The routes whose requests and answers are not the app's JSON arrays (see RawExchange).</summary>

@@ -31,6 +31,7 @@ namespace Project.Common
 
         public Category isPageTop = Category.Non;
         public LanguageType Language = LanguageType.Japanese;
+        /// <summary>The organisation's learning (study home, ResultORG); no code sets it back, and InitOrganization restores it.</summary>
         public bool isOrganization;
         public bool IsEnvisionFlag;
         public bool isGeneralMode;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Text.RegularExpressions;
+using Project.StudyHome;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -9,7 +10,7 @@ namespace Project.Common
     /// <summary>
     /// The study home's my page: the learner's user code, student code and nickname from the server, the
     /// support menu, the subscription, and the profile: changing the student code and nickname (or, for an
-    /// account without them, the name), and entering those the login asks for before studying.
+    /// account without them, the name), and entering those the login asks for before studying; and the way into the vocabulary book.
     /// </summary>
     public class SutdyHomeMyPageController : MonoBehaviour
     {
@@ -24,6 +25,7 @@ namespace Project.Common
         [SerializeField] private Button _purchaseButton = default;
         [SerializeField] private Button _profileButton = default;
         [SerializeField] private Button _userNameButton = default;
+        [SerializeField] private Button _vocabularyBookButton = default;
 
         private Action<bool> _changeTabAction;
         private string _studentCode = "";
@@ -35,6 +37,7 @@ namespace Project.Common
             _purchaseButton.onClick.AddListener(OpenPurchase);
             _profileButton.onClick.AddListener(OpenProfile);
             _userNameButton.onClick.AddListener(OpenUserName);
+            _vocabularyBookButton.onClick.AddListener(OpenVocabularyBook);
         }
 
         /// <summary>The action that shows (true) or hides the study home's tabs while a page of its own is open.</summary>
@@ -48,6 +51,14 @@ namespace Project.Common
         {
             _top.SetActive(true);
             _changeTabAction?.Invoke(true);
+        }
+
+        /// <summary>Opens the vocabulary book over the my page, without the tabs; its back button comes back to the top.</summary>
+        private void OpenVocabularyBook()
+        {
+            _top.SetActive(false);
+            _changeTabAction?.Invoke(false);
+            StudyHomeController.Instance().OpenPage("vocabulary_book", ActiveTop);
         }
 
         /// <summary>
