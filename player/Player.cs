@@ -160,6 +160,7 @@ public class Player
             if (args[i] == "--persistent") persistent = args[++i];
             else if (args[i] == "--log") Debug.LogPath = args[++i];
         }
+        Debug.isDebugBuild = args.Contains("--debug-build");
         var player = new Player(persistent, Console.Out);
         string line;
         while ((line = Console.ReadLine()) != null)

@@ -23,6 +23,10 @@ public class SayItModalController : Envision_PopupController
     private void Start()
     {
         base.Start();
+        // 消音モードの注意喚起：非表示にされていなければ、パネルを広げて表示する
+        var silentModeHeads = GetComponentInChildren<SilentModeHeadsController>(true);
+        silentModeHeads.CheckVisibility();
+        if (silentModeHeads.gameObject.activeSelf) silentModeHeads.AdjustmentUi(m_panelRectTransform, m_panelSizeDeltaY, m_silentUiPosY);
 
         // 1.Quest開始APIを叩き、問題数を取得　出来たら出力
         isLessonApiData = gameObject.AddComponent<LessonApiData>();

@@ -16,8 +16,8 @@ public class SilentModeHeadsController : MonoBehaviour
     /// </summary>
     public void CheckVisibility()
     {
-        // The hidden flag comes from PlayData and is the lasting setting; the toggle on this panel
-        // only records a choice through IsFutureDisplayDisabled.
+        // The hidden flag comes from PlayData and is the lasting setting, which the toggle on this
+        // panel sets.
         if (PlayData.Instance.IsSilentModeHeadsUpHidden)
         {
             Debug.Log("注意喚起を非表示");
@@ -105,6 +105,7 @@ public class SilentModeHeadsController : MonoBehaviour
     private void FutureDisplayFlagChange_OnClick(bool isOn)
     {
         _isFutureDisplayDisabled = isOn;
+        PlayData.Instance.IsSilentModeHeadsUpHidden = isOn;
         Debug.Log((_isFutureDisplayDisabled) ? "今後は表示しない" : "表示します");
     }
 

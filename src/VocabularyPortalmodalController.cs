@@ -24,6 +24,10 @@ public class VocabularyPortalmodalController :　Envision_PopupController
     void Start()
     {
         base.Start();
+        // 消音モードの注意喚起：非表示にされていなければ、パネルを広げて表示する
+        var silentModeHeads = GetComponentInChildren<SilentModeHeadsController>(true);
+        silentModeHeads.CheckVisibility();
+        if (silentModeHeads.gameObject.activeSelf) silentModeHeads.AdjustmentUi(m_panelRectTransform, m_panelSizeDeltaY, m_silentUiPosY);
 
         //1.Quest開始APIを叩き問題を取得する（問題配列）
         isLessonApiData = gameObject.AddComponent<LessonApiData>();

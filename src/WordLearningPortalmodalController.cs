@@ -60,6 +60,10 @@ public class WordLearningPortalmodalController : Envision_PopupController
 	void Start()
 	{
 		base.Start();
+		// 消音モードの注意喚起：非表示にされていなければ、パネルを広げて表示する
+		var silentModeHeads = GetComponentInChildren<SilentModeHeadsController>(true);
+		silentModeHeads.CheckVisibility();
+		if (silentModeHeads.gameObject.activeSelf) silentModeHeads.AdjustmentUi(m_panelRectTransform, m_panelSizeDeltaY, m_silentUiPosY);
 
 		// Setup APIController
 		this.isLessonApiData = this.gameObject.AddComponent<Project.StudyHome.LessonApiData>();

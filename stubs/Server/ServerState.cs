@@ -121,6 +121,8 @@ namespace StandIn.Server
         public int IsWhisper, KjeAcousticModelFlag, PhonemeSendProbability, AgeConfirmationFlag, AgeSetting, UseBedrockGuardrail;
         public int IsStudentCode, IsStudentCodeInput, IsNickName, IsNickNameInput;
         public Dictionary<int, Progress> Progress = new Dictionary<int, Progress>();
+        /// <summary>The part each story was last given up at.</summary>
+        public Dictionary<int, int> StoryRetireParts = new Dictionary<int, int>();
         /// <summary>AI conversation tickets: regular and extra; Eternal needs none.</summary>
         public int Tickets, ExTickets;
         public bool Eternal;

@@ -116,6 +116,8 @@ namespace StandIn.Server
             ["/api/organization/end"] = LessonApi.End,
             ["/api/organization/azure_tts_counter"] = LessonApi.AzureTtsCounter,
             ["/api/setting/voice"] = LessonApi.SettingVoice,
+            ["/api/story/end"] = StoryApi.End,
+            ["/api/story/retire"] = StoryApi.Retire,
             ["/api/studymap/major"] = StudyMapApi.Major,
             ["/api/studymap/medium"] = StudyMapApi.Medium,
             ["/api/studymap/small"] = StudyMapApi.Small,

@@ -9,6 +9,8 @@ namespace UnityEngine
     {
         /// <summary>The log file; null writes to stderr.</summary>
         public static string LogPath { get; set; }
+        /// <summary>A development build; the host sets it (the player's --debug-build).</summary>
+        public static bool isDebugBuild { get; set; }
 
         public static void Log(object message) => Write("Log", message);
         public static void LogFormat(string format, params object[] args) => Write("Log", string.Format(format, args));

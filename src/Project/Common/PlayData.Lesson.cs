@@ -15,5 +15,7 @@ namespace Project.Common
         public bool isEternal;
         public ORGEndRequest ORGEndRequest = new ORGEndRequest();
         public StudyEnd StudyEnd = new StudyEnd();
+        /// <summary>The lesson popups' silent-mode warning is not shown again (its "don't show again" toggle).</summary>
+        public bool IsSilentModeHeadsUpHidden;
     }
 }

@@ -298,7 +298,7 @@ namespace Project.Common
 
         /// <summary>
         /// A debug button that opens the recogniser's level edit (Resources Debug/Prefabs/DebugJuliusVoiceLevelEdit):
-        /// the lesson pauses while it is open, and resumes once it is closed.
+        /// the lesson pauses as it opens, and resumes once it is closed.
         /// </summary>
         public void DebugJuliusVoiceLevelEdit(Action pause, Action resume)
         {
@@ -308,19 +308,9 @@ namespace Project.Common
             button.gameObject.AddComponent<CanvasGroup>().alpha = 0.5f;
             button.GetComponent<Button>().onClick.AddListener(() =>
             {
-                pause?.Invoke();
                 GameObject edit = Instantiate(Resources.Load<GameObject>("Debug/Prefabs/DebugJuliusVoiceLevelEdit"), GameObject.Find("uGuiCanvas").transform, false);
-                StartCoroutine(WaitClosed(edit, resume));
+                edit.GetComponent<global::DebugJuliusVoiceLevelEdit>().Init(pause, resume);
             });
-        }
-
-        private IEnumerator WaitClosed(GameObject popup, Action closed)
-        {
-            while (popup != null)
-            {
-                yield return null;
-            }
-            closed?.Invoke();
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Project.Common
         public int VoiceMaxCacheSize = 102400;
 
         // ---- debug build switches ----
-        public bool isDebugBuild;
+        public bool isDebugBuild = UnityEngine.Debug.isDebugBuild;
         /// <summary>In a debug build, whether lines with a recorded voice file play it (else they are synthesized).</summary>
         public bool IsDebugUseMp3;
         public bool isDebugVoiceLog;
