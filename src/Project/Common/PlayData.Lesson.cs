@@ -15,7 +15,11 @@ namespace Project.Common
         public bool isEternal;
         public ORGEndRequest ORGEndRequest = new ORGEndRequest();
         public StudyEnd StudyEnd = new StudyEnd();
-        /// <summary>The lesson popups' silent-mode warning is not shown again (its "don't show again" toggle).</summary>
-        public bool IsSilentModeHeadsUpHidden;
+        /// <summary>The lesson popups' silent-mode warning is not shown again (its "don't show again" toggle), kept on the device.</summary>
+        public bool IsSilentModeHeadsUpHidden
+        {
+            get => UnityEngine.PlayerPrefs.GetInt("SilentModeHeadsUpHidden", 0) == 1;
+            set => UnityEngine.PlayerPrefs.SetInt("SilentModeHeadsUpHidden", value ? 1 : 0);
+        }
     }
 }

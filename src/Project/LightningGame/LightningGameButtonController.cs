@@ -161,6 +161,8 @@ namespace Project.LightningGame
         private IEnumerator Play()
         {
             _state = GameState.Wait;
+            // A frame first, so the gauge's own Start has run.
+            yield return null;
             while (SceneController.Instance.isChangeScene)
             {
                 yield return null;
