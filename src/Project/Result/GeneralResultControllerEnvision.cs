@@ -791,7 +791,7 @@ namespace Project.Result
             {
                 PlayData.Instance.SetPlayGameInfoEnvision(PlayData.Instance.isOrganizationLessonLists.contens[nextNum]);
 
-                // Case values not listed here load no scene, which leaves this screen showing.
+                // Every case opens its start popup in PortalModal; the speaking cases (403, 504-511) by the default.
                 switch (PlayData.Instance.isOrganizationLessonLists.contens[nextNum].contentCase)
                 {
                     case 716:
@@ -821,6 +821,7 @@ namespace Project.Result
                         SceneChanger.LoadScene(SceneChanger.Scene.PortalModal, SceneChanger.TransType.Loading);
                         break;
                     case 722:
+                    default:
                         SceneChanger.LoadScene(SceneChanger.Scene.PortalModal, SceneChanger.TransType.Loading);
                         break;
                 }
@@ -973,8 +974,8 @@ namespace Project.Result
             || PlayData.Instance.PlayGameInfo.isOrgCase == WebApiManager.OrganizationLessonListResponse.ContentCase.SENTENCESCRAMBLE
             || (PlayData.Instance.PlayGameInfo.isOrgCase == WebApiManager.OrganizationLessonListResponse.ContentCase.WORDLEARNING && this._nowPageType == PageType.WordLearning && PlayData.LPT.Try == PlayData.Instance.LPTMode))
             {             
-                // Medal codes 1 to 4 map from best to worst. Any other code leaves the sprites as
-                // they were.
+                // Medal codes 1 to 4 map from best to worst, and 5 (no medal) as 4. Any other code
+                // leaves the sprites as they were.
                 switch (_studyEnd.medal)
                 {
                     case 1:
@@ -1005,6 +1006,7 @@ namespace Project.Result
                     break;
 
                     case 4:
+                    case 5:
                         _evaluation.sprite = _evaluationSprites[0];
                         _animEvaluation.sprite = _evaluationSprites[0];
                         _evaluationText.text = "練習あるのみです！\nぜひもう一度チャレンジしてみてください！";
