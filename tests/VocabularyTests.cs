@@ -263,7 +263,7 @@ public class VocabularyTests
         Assert.Equal("ゲームオーバー（未回答）", details[5].given);
         Assert.Equal(6, PlayData.Instance.StudyEnd.questionsNum);
         Assert.Equal(2, PlayData.Instance.StudyEnd.correctNum);
-        Assert.Equal(5, PlayData.Instance.StudyEnd.medal);
+        Assert.Equal(4, PlayData.Instance.StudyEnd.medal);
         Assert.Equal(2, PlayData.Instance.MiniGameEnd.comboCount);
     }
 

@@ -48,10 +48,10 @@ namespace StandIn.Server
             var scores = ((JArray)r.Body[6]).Select(x => (double)x).ToList();
             int correct = scores.Count(x => x >= 0);
             double rate = scores.Count == 0 ? 0 : (double)correct / scores.Count;
-            int medal = rate >= 0.8 ? 1 : rate >= 0.6 ? 2 : rate >= 0.4 ? 3 : 5;
+            int medal = rate >= 0.8 ? 1 : rate >= 0.6 ? 2 : rate >= 0.4 ? 3 : 4;
             if (!a.Progress.TryGetValue(content.Id, out Progress p)) a.Progress[content.Id] = p = new Progress();
             p.ClearCnt++;
-            if (medal != 5 && (p.Medal == 0 || medal < p.Medal)) p.Medal = medal;
+            if (medal != 4 && (p.Medal == 0 || medal < p.Medal)) p.Medal = medal;
             return Reply.Ok(new JArray(scores.Count, correct, Eval(r, 7), Eval(r, 8), Eval(r, 9), medal, medal, medal, content.Title));
         }
 

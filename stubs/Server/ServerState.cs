@@ -80,7 +80,7 @@ namespace StandIn.Server
         public Content Content;
     }
 
-    /// <summary>An account's results on a content: how often cleared, and the best medal (1 best … 5; 0 none).</summary>
+    /// <summary>An account's results on a content: how often cleared, and the best medal (1 best … 4 none; 0 never played).</summary>
     public sealed class Progress
     {
         public int ClearCnt, Medal;

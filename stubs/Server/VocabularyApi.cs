@@ -26,10 +26,10 @@ namespace StandIn.Server
             int questions = games.Count;
             int correct = games.Count(g => g is JArray item && item.Count > 2 && (int)item[2] == 1);
             double rate = questions == 0 ? 0 : (double)correct / questions;
-            int medal = rate >= 0.8 ? 1 : rate >= 0.6 ? 2 : rate >= 0.4 ? 3 : 5;
+            int medal = rate >= 0.8 ? 1 : rate >= 0.6 ? 2 : rate >= 0.4 ? 3 : 4;
             if (!a.Progress.TryGetValue(content.Id, out Progress p)) a.Progress[content.Id] = p = new Progress();
             p.ClearCnt++;
-            if (medal != 5 && (p.Medal == 0 || medal < p.Medal)) p.Medal = medal;
+            if (medal != 4 && (p.Medal == 0 || medal < p.Medal)) p.Medal = medal;
             return Reply.Ok(new JArray(questions, correct, 6, 6, 6, 6, medal, medal, content.Title));
         }
 

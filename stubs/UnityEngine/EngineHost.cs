@@ -48,6 +48,9 @@ namespace UnityEngine
             Application.persistentDataPath = persistentDataPath;
             PlayerPrefs.Load();
             MainThreadId = Thread.CurrentThread.ManagedThreadId;
+            // Work handed to the pool starts at once, not after the pool's slow growth, so the frame sees it.
+            ThreadPool.GetMinThreads(out int workers, out int ports);
+            ThreadPool.SetMinThreads(Math.Max(workers, 64), ports);
             s_BusyBaseline = BusyWorkers();
             s_Context = new MainThreadContext();
             SynchronizationContext.SetSynchronizationContext(s_Context);
@@ -91,6 +94,8 @@ namespace UnityEngine
             Thread.Yield();
             var watch = System.Diagnostics.Stopwatch.StartNew();
             int busy;
+            // Threads busy when the run began may end since: the baseline follows them down.
+            s_BusyBaseline = Math.Min(s_BusyBaseline, BusyWorkers());
             while ((busy = BusyWorkers()) > s_BusyBaseline)
             {
                 if (watch.ElapsedMilliseconds > 10000) { s_BusyBaseline = busy; return; }

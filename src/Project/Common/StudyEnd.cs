@@ -2,7 +2,7 @@ namespace Project.Common
 {
     /// <summary>
     /// The result of a finished content as the server works it out: questions and right answers, evaluations
-    /// from 1 (best) to 6, the judgement and the medal from 1 (gold) to 5 (none), and the content's name.
+    /// from 1 (best) to 6, the judgement and the medal from 1 (gold) to 4 (none), and the content's name.
     /// </summary>
     public class StudyEnd
     {

@@ -791,7 +791,7 @@ namespace Project.Result
             {
                 PlayData.Instance.SetPlayGameInfoEnvision(PlayData.Instance.isOrganizationLessonLists.contens[nextNum]);
 
-                // Case values not listed here load no scene, which leaves this screen showing.
+                // Every case opens its start popup in PortalModal; the speaking cases (403, 504-511) by the default.
                 switch (PlayData.Instance.isOrganizationLessonLists.contens[nextNum].contentCase)
                 {
                     case 716:
@@ -821,6 +821,7 @@ namespace Project.Result
                         SceneChanger.LoadScene(SceneChanger.Scene.PortalModal, SceneChanger.TransType.Loading);
                         break;
                     case 722:
+                    default:
                         SceneChanger.LoadScene(SceneChanger.Scene.PortalModal, SceneChanger.TransType.Loading);
                         break;
                 }
