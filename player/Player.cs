@@ -67,7 +67,8 @@ public class Player
                 break;
             case "swipe":
                 var swiped = arg.Split(' ');
-                Act(swiped[0], go => PointerInput.Swipe(go, swiped.Last() == "left" ? -400f : 400f));
+                string way = swiped.Last();
+                Act(swiped[0], go => way == "up" || way == "down" ? PointerInput.Swipe(go, 0f, way == "up" ? 400f : -400f) : PointerInput.Swipe(go, way == "left" ? -400f : 400f));
                 break;
             case "qr":
                 ShowQrCode(arg);

@@ -60,9 +60,9 @@ namespace UnityEngine.EventSystems
 
         /// <summary>A drag across frames: the finger goes down on the object (PointerDown), a frame runs; BeginDrag
         /// at the press point, then <see cref="SwipeSteps"/> Drag events, each moving the finger dx/SwipeSteps to the
-        /// right and followed by a frame; the finger lifts (PointerUp, EndDrag) and a last frame runs. The frames
-        /// let the app's Update see the finger (Input) move. True if a handler took any of the events.</summary>
-        public static bool Swipe(GameObject target, float dx)
+        /// right (and dy/SwipeSteps up) and followed by a frame; the finger lifts (PointerUp, EndDrag) and a last frame
+        /// runs. The frames let the app's Update see the finger (Input) move. True if a handler took any of the events.</summary>
+        public static bool Swipe(GameObject target, float dx, float dy = 0f)
         {
             if (!Usable(target)) return false;
             var data = Data(target);
@@ -70,7 +70,7 @@ namespace UnityEngine.EventSystems
             bool ran = Send<IPointerDownHandler>(target, h => h.OnPointerDown(data));
             EngineHost.Frame();
             if (Usable(target)) ran |= Send<IBeginDragHandler>(target, h => h.OnBeginDrag(data));
-            var step = new Vector2(dx / SwipeSteps, 0f);
+            var step = new Vector2(dx / SwipeSteps, dy / SwipeSteps);
             for (int i = 0; i < SwipeSteps && Usable(target); i++)
             {
                 data.position += step;
