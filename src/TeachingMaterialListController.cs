@@ -5,7 +5,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The teaching material list (envision_teachingmaterial_list): a row for each material of the account's
-/// affiliations; a row opens to its units. Leads to adding a material by its QR code, and back to Title.
+/// affiliations; a row opens to its units. Leads to adding a material by its QR code, and back to Title. With an AI
+/// conversation left unfinished, its popup offers to resume it.
 /// </summary>
 public class TeachingMaterialListController : MonoBehaviour
 {
@@ -43,5 +44,11 @@ public class TeachingMaterialListController : MonoBehaviour
             SceneChanger.LoadScene(SceneChanger.Scene.MaterialAddQR, SceneChanger.TransType.Loading);
         });
         _backButton.onClick.AddListener(() => SceneChanger.LoadScene(SceneChanger.Scene.Title, SceneChanger.TransType.Loading));
+
+        // An AI conversation left unfinished (its backup is there) is offered to be resumed.
+        if (PlayData.Instance.GetBackUpDataFils().Length > 0)
+        {
+            ResourceAccessor.GetPrefab("envision_aitalk_return_modal", transform.parent);
+        }
     }
 }

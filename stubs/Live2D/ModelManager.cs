@@ -1,6 +1,6 @@
 // Stand-in for the Live2D model renderer: a loaded character is a blank model object (with an AudioSource for
-// its voice) that draws nothing; every motion asked for is recorded, and a motion lasts MotionSeconds of
-// simulated time.
+// its voice) that draws nothing, inside the object that shows its render texture (NAMERender, a RawImage), which
+// the screens place; every motion asked for is recorded, and a motion lasts MotionSeconds of simulated time.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,17 +29,21 @@ namespace Project.Common
             s_motionEnd = 0f;
         }
 
-        /// <summary>Loads the character's model: a blank object named after it, with an AudioSource; the loaded
-        /// one when it is loaded already. The stand-in draws nothing, so the texture and flag are not used.</summary>
+        /// <summary>Loads the character's model (a blank object named after it, with an AudioSource) and returns the
+        /// object showing its render texture (NAMERender, a RawImage, holding the model); the loaded one when it is
+        /// loaded already. The stand-in draws nothing, so the texture's name and flag are not used.</summary>
         public static GameObject LoadAndCreateTexture(string charName, string textureName = "", bool isRender = true)
         {
             if (string.IsNullOrEmpty(charName)) return null;
             GameObject model = GetLive2DObject(charName);
-            if (model != null) return model;
+            if (model != null) return model.transform.parent.gameObject;
+            var render = new GameObject(charName + "Render");
+            render.AddComponent<UnityEngine.UI.RawImage>();
             model = new GameObject(charName);
             model.AddComponent<AudioSource>();
+            model.transform.SetParent(render.transform, false);
             s_models[charName] = model;
-            return model;
+            return render;
         }
 
         /// <summary>The character's model object; null when it is not loaded.</summary>
@@ -95,7 +99,7 @@ namespace Project.Common
         {
             foreach (GameObject model in s_models.Values)
             {
-                if (model != null) Object.Destroy(model);
+                if (model != null) Object.Destroy(model.transform.parent.gameObject);
             }
             s_models.Clear();
             s_motions.Clear();

@@ -37,7 +37,8 @@ namespace StandIn.Server
                 a.IsAzureTTS ? 1 : 0, a.IsWhisper, a.KjeAcousticModelFlag, a.PhonemeSendProbability,
                 a.AgeConfirmationFlag, a.AgeSetting, a.UseBedrockGuardrail,
                 a.IsStudentCode, a.IsStudentCodeInput, a.IsNickName, a.IsNickNameInput,
-                "", "", "", "", notifications, affiliations);
+                r.State.AiApi.EncryptedKey ?? "", r.State.AiApi.EncryptedKey ?? "", r.State.AiApi.EncryptedAccessKey ?? "", r.State.AiApi.EncryptedSecretKey ?? "",
+                notifications, affiliations);
         }
 
         /// <summary>The login's body; checks the credentials as the login does and unlinks the account's device → [0].</summary>

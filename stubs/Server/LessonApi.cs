@@ -14,19 +14,22 @@ namespace StandIn.Server
         /// <summary>
         /// [contentCase, contentID, affiliationId, teachingMaterialsId] (session) → [0, uuid, isKJE, isMicBoost,
         /// isVoiceRecognition, isWhisper, remainingTicket, exRemainingTicket, eternalFlag, [question, ...]]. An AI
-        /// conversation spends a regular ticket, else an extra one (none when eternal); with none left it is refused.
+        /// conversation spends a regular ticket, else an extra one (none when eternal); with none left it is refused; it stays
+        /// open, with the ticket it spent, until its end or its cancel (AiTalkApi).
         /// </summary>
         public static Reply Start(Request r)
         {
             Account a = r.Account();
             Content content = r.State.ContentOf(a, r.Int(1), r.Int(0)) ?? throw Errors.UnknownMaterial;
+            string ticket = "";
             if (content.Case == AiTalk && !a.Eternal)
             {
-                if (a.Tickets > 0) a.Tickets--;
-                else if (a.ExTickets > 0) a.ExTickets--;
+                if (a.Tickets > 0) { a.Tickets--; ticket = "regular"; }
+                else if (a.ExTickets > 0) { a.ExTickets--; ticket = "ex"; }
                 else throw Errors.NoTicket;
             }
             a.Study = new Study { Uuid = Guid.NewGuid().ToString(), Content = content };
+            if (content.Case == AiTalk) a.AiTalks[a.Study.Uuid] = new AiTalkStudy { Content = content, Ticket = ticket };
             var questions = new JArray(content.Questions.Select(q => new JArray(q.No, q.DictionaryId, q.AnswerSentence ?? "", q.TryAnswer ?? "",
                 q.IsString ?? "", q.IsVoiceText ?? "", q.IsVoiceFile ?? "", q.IsCorrect, q.IsSelect, new JArray(q.IsIncorrect))));
             return Reply.Ok(a.Study.Uuid, a.KjeAcousticModelFlag, 0, a.VoiceRecognition, a.IsWhisper, a.Tickets, a.ExTickets, a.Eternal ? 1 : 0, questions);

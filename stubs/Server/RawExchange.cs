@@ -56,7 +56,13 @@ namespace StandIn.Server
                     http.InputStream.CopyTo(memory);
                     body = memory.ToArray();
                 }
-                lock (state.Sync) reply = handler(new RawRequest(http.HttpMethod, http.Url.AbsolutePath, http.Headers, body, state));
+                lock (state.Sync)
+                {
+                    // A failure queued for the path (ServerState.FailNext) answers as the service's own errors do.
+                    reply = state.TakeFailure(http.Url.AbsolutePath) is ApiError failure
+                        ? RawReply.Error(503, failure.Message)
+                        : handler(new RawRequest(http.HttpMethod, http.Url.AbsolutePath, http.Headers, body, state));
+                }
             }
             catch (Exception e)
             {

@@ -14,6 +14,24 @@ namespace StandIn.Server
         public List<Organization> Organizations = new List<Organization>();
         public List<Account> Accounts = new List<Account>();
         public List<Notification> Notifications = new List<Notification>();
+        public List<Character> Characters = new List<Character>();
+        public AiApi AiApi = new AiApi();
+    }
+
+    /// <summary>A character of the AI conversations: its id and its names.</summary>
+    public sealed class Character
+    {
+        public int Id;
+        public string NameEn, NameJp;
+    }
+
+    /// <summary>
+    /// The AI services' key: what the chat completion endpoint takes as the bearer token, and as the login hands it
+    /// out, encrypted with the app's key data (the model key; the access and secret keys of the CLAUDE type).
+    /// </summary>
+    public sealed class AiApi
+    {
+        public string Key, EncryptedKey, EncryptedAccessKey, EncryptedSecretKey;
     }
 
     public sealed class Organization
@@ -81,6 +99,13 @@ namespace StandIn.Server
     }
 
     /// <summary>An account's results on a content: how often cleared, and the best medal (1 best … 5; 0 none).</summary>
+    /// <summary>An AI conversation started: its content and the ticket its start spent ("regular", "ex" or "" for none).</summary>
+    public sealed class AiTalkStudy
+    {
+        public Content Content;
+        public string Ticket;
+    }
+
     public sealed class Progress
     {
         public int ClearCnt, Medal;
@@ -125,6 +150,8 @@ namespace StandIn.Server
         public int VoiceRecognition = 1;
         public int SynthesizedLines;
         [JsonIgnore] public Study Study;
+        /// <summary>The AI conversations started and not yet ended or cancelled, by uuid.</summary>
+        [JsonIgnore] public Dictionary<string, AiTalkStudy> AiTalks = new Dictionary<string, AiTalkStudy>();
 
         /// <summary>Paid (the wire's isAzureTTS). Never read from the data file or set by a request: only ServerState.SetPaid sets it.</summary>
         [JsonIgnore] public bool IsAzureTTS { get; internal set; }
@@ -150,6 +177,8 @@ namespace StandIn.Server
         public IReadOnlyList<Organization> Organizations => data.Organizations;
         public IReadOnlyList<Account> Accounts => data.Accounts;
         public IReadOnlyList<Notification> Notifications => data.Notifications;
+        public AiApi AiApi => data.AiApi;
+        public Character Character(int id) => data.Characters.FirstOrDefault(c => c.Id == id);
 
         public Organization Organization(string code) => data.Organizations.FirstOrDefault(o => !string.IsNullOrEmpty(code) && o.Code == code);
         public Account Account(string userCode) => data.Accounts.FirstOrDefault(a => a.UserCode == userCode);
@@ -220,7 +249,7 @@ namespace StandIn.Server
 
         private readonly Dictionary<string, Queue<ApiError>> failures = new Dictionary<string, Queue<ApiError>>();
 
-        /// <summary>For tests only: the next request of the path is answered [code, message] instead.</summary>
+        /// <summary>For tests only: the next request of the path is answered [code, message] instead (on a raw route: the service's error, status 503).</summary>
         public void FailNext(string path, int code, string message)
         {
             lock (Sync)

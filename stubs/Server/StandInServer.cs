@@ -116,6 +116,9 @@ namespace StandIn.Server
             ["/api/organization/end"] = LessonApi.End,
             ["/api/organization/azure_tts_counter"] = LessonApi.AzureTtsCounter,
             ["/api/setting/voice"] = LessonApi.SettingVoice,
+            ["/api/organization/chatgpt_end"] = AiTalkApi.End,
+            ["/api/organization/chatgpt_cancel"] = AiTalkApi.Cancel,
+            ["/api/setting/age_verification"] = AiTalkApi.AgeVerification,
             ["/api/studymap/major"] = StudyMapApi.Major,
             ["/api/studymap/medium"] = StudyMapApi.Medium,
             ["/api/studymap/small"] = StudyMapApi.Small,
@@ -125,6 +128,7 @@ namespace StandIn.Server
         private static readonly Dictionary<string, Func<RawRequest, RawReply>> RawRoutes = new Dictionary<string, Func<RawRequest, RawReply>>
         {
             ["/v1/audio/transcriptions"] = TranscriptionApi.Transcribe,
+            ["/v1/chat/completions"] = ChatCompletionApi.Complete,
             ["/store/subscriptions"] = StoreApi.Subscriptions,
         };
 

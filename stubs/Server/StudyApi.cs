@@ -27,7 +27,7 @@ namespace StandIn.Server
         /// <summary>
         /// [unitId, affiliationId, teachingMaterialsId] (session) → [0, [lesson, ...], [medal, ...]]: a lesson
         /// [lessonNo, title, cleared contents, contents, [content, ...]], a content [contentID, contentCase, contentNo,
-        /// title, lpt, mode, status, clearCnt, maxCnt, bandContents, exContents, [characterId, ...], [variation, ...]]
+        /// title, lpt, mode, status, clearCnt, maxCnt, bandContents, exContents, [[characterId, nameEn, nameJp], ...], [variation, ...]]
         /// (status 1 once cleared), a medal [contentID, medal] for each content the account has a medal on.
         /// </summary>
         public static Reply LessonList(Request r)
@@ -42,7 +42,8 @@ namespace StandIn.Server
                 l.Contents.Select(c => c.Id).Distinct().Count(),
                 new JArray(l.Contents.Select((c, i) => new JArray(
                     c.Id, c.Case, i + 1, c.Title, c.Lpt, c.Mode, ProgressOf(c.Id).ClearCnt > 0 ? 1 : 0,
-                    ProgressOf(c.Id).ClearCnt, 1, c.BandContents ?? "", c.ExContents, new JArray(c.Characters), new JArray()))))));
+                    ProgressOf(c.Id).ClearCnt, 1, c.BandContents ?? "", c.ExContents,
+                    new JArray(c.Characters.Select(id => r.State.Character(id)).Where(ch => ch != null).Select(ch => new JArray(ch.Id, ch.NameEn, ch.NameJp))), new JArray()))))));
             var medals = new JArray(unit.Lessons.SelectMany(l => l.Contents).Select(c => c.Id).Distinct()
                 .Where(id => ProgressOf(id).Medal > 0).Select(id => new JArray(id, ProgressOf(id).Medal)));
             return Reply.Ok(lessons, medals);

@@ -39,6 +39,20 @@ namespace Cysharp.Threading.Tasks
             return new UniTask(source.Task);
         }
 
+        /// <summary>Finishes at the first frame the predicate holds (checked once a frame on the main thread).</summary>
+        public static UniTask WaitUntil(Func<bool> predicate, PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
+        {
+            var source = new TaskCompletionSource<bool>();
+            void Check()
+            {
+                if (cancellationToken.IsCancellationRequested) source.TrySetCanceled();
+                else if (predicate()) source.TrySetResult(true);
+                else EngineHost.After(0f, Check);
+            }
+            OnMainThread(Check);
+            return new UniTask(source.Task);
+        }
+
         internal static void OnMainThread(Action action)
         {
             if (Thread.CurrentThread.ManagedThreadId == EngineHost.MainThreadId) action();

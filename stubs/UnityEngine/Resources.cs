@@ -37,6 +37,8 @@ namespace UnityEngine
         public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text); }
         public string text => Encoding.UTF8.GetString(m_Bytes).TrimStart('\uFEFF');
         public byte[] bytes => m_Bytes;
+        /// <summary>The text, as Unity's TextAsset gives it.</summary>
+        public override string ToString() => text;
     }
 
     public class ScriptableObject : Object

@@ -1798,8 +1798,8 @@ namespace Project.Common {
           phonemeInfo.sentenceText = chatGptPoint.feedBackText;
 
           //フィードバックのアドバイスを登録
-          AddSentenceAIAdvice("文法・会話のポイント", chatGptPoint.pointEnglishText ?? "", chatGptPoint.pointJapaneseText ?? "",  getFeedbackIntFunc("SG"), 5, true);
-          AddSentenceAIAdvice("表現の幅を広げる", chatGptPoint.adviseEnglishText ?? "", chatGptPoint.adviseJapaneseText ?? "", getFeedbackIntFunc("SC"), 5, false);
+          AddSentenceAIAdvice("文法・会話のポイント", chatGptPoint.pointEnglishText ?? "", chatGptPoint.pointJapaneseText ?? "",  details.grammarScore, 5, true);
+          AddSentenceAIAdvice("表現の幅を広げる", chatGptPoint.adviseEnglishText ?? "", chatGptPoint.adviseJapaneseText ?? "", details.contentScore, 5, false);
 
           //ここまでの情報を記録
           PlayData.Instance.AddChatGPTPhonemeInfo(phonemeInfo);
@@ -2040,7 +2040,7 @@ namespace Project.Common {
             // Each turn can give up to 10 points, 5 for grammar and 5 for content. For example, 42
             // points over 6 turns gives 42 / 60 = 70%. Zero turns with a positive total would
             // divide by zero.
-            float scoreRatio = totalScore > 0 ? ((float)totalScore / (float)(request.speechCount * 10)) * 100 : 0;
+            float scoreRatio = totalScore > 0 ? (float)totalScore * 100 / (request.speechCount * 10) : 0;
 
             // The medal starts at 4, which is kept when fewer than 25% of the turns were spoken.
             // Lower numbers are better medals here.

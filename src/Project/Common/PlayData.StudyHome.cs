@@ -20,7 +20,7 @@ namespace Project.Common
         public OrganizationLessonListResponse.LessonList isOrganizationLessonLists;
         public OrganizationLessonListResponse.ContentList ContentList;
         public bool IsAITalkIntermediateReturnStart;
-        public List<int> charaIdList = new List<int>();
+        public List<OrganizationLessonListResponse.CharacterList> charaIdList = new List<OrganizationLessonListResponse.CharacterList>();
         public string m_playCharacterNameEn = "";
 
         /// <summary>Makes a lesson's content the one to play.</summary>

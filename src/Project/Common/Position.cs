@@ -1,6 +1,7 @@
 namespace Project.Common
 {
     /// <summary>Where a character stands on the screen: its centre, depth (sibling order), scale, and the position's name.</summary>
+    [System.Serializable]
     public class Position
     {
         public string Name = "";

@@ -63,6 +63,7 @@ namespace Project.Common
         private void OpenLesson(OrganizationLessonListResponse.LessonList lesson, bool isContinue)
         {
             PlayData.Instance.isOrganizationLessonLists = lesson;
+            PlayData.Instance.unitName = lesson.title;
             _top.SetActive(false);
             _lessonList.gameObject.SetActive(true);
             _setTabActive(false);

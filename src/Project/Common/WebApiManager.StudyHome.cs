@@ -24,6 +24,14 @@ namespace Project.Common
 				new ErrorHandler(errorHandler, false));
 
 			MaterialUnitListResponse response = MaterialUnitListResponse.ParseResult(apiResult);
+			if (response != null)
+			{
+				// The units' titles are kept: the unit studied is known by its id (PlayData.bookName).
+				foreach (MaterialUnitListResponse.UnitData unit in response.unitDatas)
+				{
+					PlayData.Instance.m_unitTitles[unit.unitId] = unit.unitTitle;
+				}
+			}
 			if (response != null && result != null)
 			{
 				result(response, apiConnection);
@@ -180,8 +188,17 @@ namespace Project.Common
 				public int maxCnt;
 				public string bandContents;
 				public int exContents;
-				public List<int> characterList = new List<int>();
+				public List<CharacterList> characterList = new List<CharacterList>();
 				public List<VariationContentList> variationContentLists = new List<VariationContentList>();
+			}
+
+			/// <summary>A character the learner can talk with in an AI conversation: [characterId, characterNameEn, characterNameJp].</summary>
+			[Serializable]
+			public class CharacterList
+			{
+				public int characterId;
+				public string characterNameEn;
+				public string characterNameJp;
 			}
 
 			public class VariationContentList
@@ -231,7 +248,7 @@ namespace Project.Common
 								maxCnt = (int)c[8],
 								bandContents = (string)c[9],
 								exContents = (int)c[10],
-								characterList = c[11].OfType<JsonData>().Select(id => (int)id).ToList(),
+								characterList = c[11].OfType<JsonData>().Select(ch => new CharacterList { characterId = (int)ch[0], characterNameEn = (string)ch[1], characterNameJp = (string)ch[2] }).ToList(),
 								variationContentLists = c[12].OfType<JsonData>().Select(v => new VariationContentList { contentID = (int)v[0], contentCase = (int)v[1], title = (string)v[2] }).ToList(),
 							}).ToList(),
 						}).ToList(),
