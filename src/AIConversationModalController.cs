@@ -82,6 +82,11 @@ public class AIConversationModalController : MonoBehaviour
     // 初期化
     void Start()
     {
+        // 消音モードの注意喚起：非表示にされていなければ、パネルを広げて表示する
+        var silentModeHeads = GetComponentInChildren<SilentModeHeadsController>(true);
+        silentModeHeads.CheckVisibility();
+        if (silentModeHeads.gameObject.activeSelf) silentModeHeads.AdjustmentUi(m_panelRectTransform, m_panelSizeDeltaY, m_silentUiPosY);
+
         // Selection state from a previous modal is reset first, because SetCharacterInfoModal
         // appends to these lists and checks m_playCharacterID == 0.
         PlayData.Instance.m_playCharacterID = 0;

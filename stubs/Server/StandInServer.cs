@@ -118,6 +118,9 @@ namespace StandIn.Server
             ["/api/setting/voice"] = LessonApi.SettingVoice,
             ["/api/story/end"] = StoryApi.End,
             ["/api/story/retire"] = StoryApi.Retire,
+            ["/api/organization/chatgpt_end"] = AiTalkApi.End,
+            ["/api/organization/chatgpt_cancel"] = AiTalkApi.Cancel,
+            ["/api/setting/age_verification"] = AiTalkApi.AgeVerification,
             ["/api/studymap/major"] = StudyMapApi.Major,
             ["/api/studymap/medium"] = StudyMapApi.Medium,
             ["/api/studymap/small"] = StudyMapApi.Small,
@@ -130,6 +133,7 @@ namespace StandIn.Server
         private static readonly Dictionary<string, Func<RawRequest, RawReply>> RawRoutes = new Dictionary<string, Func<RawRequest, RawReply>>
         {
             ["/v1/audio/transcriptions"] = TranscriptionApi.Transcribe,
+            ["/v1/chat/completions"] = ChatCompletionApi.Complete,
             ["/store/subscriptions"] = StoreApi.Subscriptions,
         };
 
