@@ -77,6 +77,10 @@ namespace UnityEngine
         }
 
         static int s_BusyBaseline;
+        // Mono's pool lists the work queued and not yet started (a BeginInvoke as well).
+        static readonly System.Reflection.MethodInfo s_QueuedWork =
+            typeof(ThreadPool).GetMethod("GetQueuedWorkItems", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        static bool WorkQueued() => s_QueuedWork != null && ((System.Collections.IEnumerable)s_QueuedWork.Invoke(null, null)).GetEnumerator().MoveNext();
         static int BusyWorkers()
         {
             ThreadPool.GetAvailableThreads(out int available, out _);
@@ -93,12 +97,11 @@ namespace UnityEngine
         {
             Thread.Yield();
             var watch = System.Diagnostics.Stopwatch.StartNew();
-            int busy;
             // Threads busy when the run began may end since: the baseline follows them down.
             s_BusyBaseline = Math.Min(s_BusyBaseline, BusyWorkers());
-            while ((busy = BusyWorkers()) > s_BusyBaseline)
+            while (WorkQueued() || BusyWorkers() > s_BusyBaseline)
             {
-                if (watch.ElapsedMilliseconds > 10000) { s_BusyBaseline = busy; return; }
+                if (watch.ElapsedMilliseconds > 10000) { s_BusyBaseline = BusyWorkers(); return; }
                 Thread.Sleep(1);
             }
         }
