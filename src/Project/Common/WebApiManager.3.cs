@@ -235,21 +235,7 @@ namespace Project.Common
 		/// <summary>The learner's page: user code, student code and nickname.</summary>
 		public IEnumerator MyPage(Action<GetMyPage, ApiConnection> result, Action<Error> errorHandler = null)
 		{
-			object[] requestParams = new object[0];
-			ApiResult apiResult = null;
-			ApiConnection apiConnection = null;
-			yield return Connect(g_ServerUri + "/api/account/my_page", JsonMapper.ToJson(requestParams), true, true, true, true, true, true, true,
-				(ret, apiRet) => {
-					apiResult = ret;
-					apiConnection = apiRet;
-				},
-				new ErrorHandler(errorHandler, false));
-
-			GetMyPage response = GetMyPage.ParseResult(apiResult);
-			if (response != null && result != null)
-			{
-				result(response, apiConnection);
-			}
+			yield return SessionRequest("/api/account/my_page", new object[0], GetMyPage.ParseResult, result, errorHandler);
 		}
 
 		#region Organization
@@ -318,43 +304,34 @@ namespace Project.Common
 		/// <summary>The teaching materials a material QR code (its hash) gives.</summary>
 		public IEnumerator MaterialQRInfo(string hash, Action<MaterialQRInfoResponse, ApiConnection> result, Action<Error> errorHandler = null)
 		{
-			object[] requestParams = new object[] { hash };
-			ApiResult apiResult = null;
-			ApiConnection apiConnection = null;
-			yield return Connect(g_ServerUri + "/api/material/qr_info", JsonMapper.ToJson(requestParams), true, true, true, true, true, true, true,
-				(ret, apiRet) => {
-					apiResult = ret;
-					apiConnection = apiRet;
-				},
-				new ErrorHandler(errorHandler, false));
-
-			MaterialQRInfoResponse response = MaterialQRInfoResponse.ParseResult(apiResult);
-			if (response != null && result != null)
-			{
-				result(response, apiConnection);
-			}
+			yield return SessionRequest("/api/material/qr_info", new object[] { hash }, MaterialQRInfoResponse.ParseResult, result, errorHandler);
 		}
 
 		/// <summary>Adds the teaching materials of a material QR code to the account's affiliation.</summary>
 		public IEnumerator MaterialAdd(string hash, int affiliationId, Action<MaterialAddResponse, ApiConnection> result, Action<Error> errorHandler = null)
 		{
-			object[] requestParams = new object[] { hash, affiliationId };
+			yield return SessionRequest("/api/material/add", new object[] { hash, affiliationId }, MaterialAddResponse.ParseResult, result, errorHandler);
+		}
+		#endregion
+
+		/// <summary>A request of the logged-in session: posts the parameters to the path and hands the parsed response on.</summary>
+		private IEnumerator SessionRequest<T>(string path, object[] requestParams, Func<ApiResult, T> parse, Action<T, ApiConnection> result, Action<Error> errorHandler) where T : class
+		{
 			ApiResult apiResult = null;
 			ApiConnection apiConnection = null;
-			yield return Connect(g_ServerUri + "/api/material/add", JsonMapper.ToJson(requestParams), true, true, true, true, true, true, true,
+			yield return Connect(g_ServerUri + path, JsonMapper.ToJson(requestParams), true, true, true, true, true, true, true,
 				(ret, apiRet) => {
 					apiResult = ret;
 					apiConnection = apiRet;
 				},
 				new ErrorHandler(errorHandler, false));
 
-			MaterialAddResponse response = MaterialAddResponse.ParseResult(apiResult);
+			T response = parse(apiResult);
 			if (response != null && result != null)
 			{
 				result(response, apiConnection);
 			}
 		}
-		#endregion
 
 		#region Replies
 		/// <summary>A reply that carries only its response code.</summary>

@@ -13,21 +13,7 @@ namespace Project.Common
 		/// <summary>Starts a content of the chosen material: the server hands out its questions and a uuid (an AI conversation spends a ticket).</summary>
 		public IEnumerator OrganizationStart(int contentCase, int contentID, int affiliationId, int teachingMaterialsId, Action<OrganizationStartResponse, ApiConnection> result, Action<Error> errorHandler = null)
 		{
-			object[] requestParams = new object[] { contentCase, contentID, affiliationId, teachingMaterialsId };
-			ApiResult apiResult = null;
-			ApiConnection apiConnection = null;
-			yield return Connect(g_ServerUri + "/api/organization/start", JsonMapper.ToJson(requestParams), true, true, true, true, true, true, true,
-				(ret, apiRet) => {
-					apiResult = ret;
-					apiConnection = apiRet;
-				},
-				new ErrorHandler(errorHandler, false));
-
-			OrganizationStartResponse response = OrganizationStartResponse.ParseResult(apiResult);
-			if (response != null && result != null)
-			{
-				result(response, apiConnection);
-			}
+			yield return SessionRequest("/api/organization/start", new object[] { contentCase, contentID, affiliationId, teachingMaterialsId }, OrganizationStartResponse.ParseResult, result, errorHandler);
 		}
 
 		/// <summary>Ends the content started last (the request carries its uuid and results); the reply is the study's result.</summary>
@@ -35,60 +21,19 @@ namespace Project.Common
 		{
 			object[] requestParams = new object[] { affiliationId, teachingMaterialsId, request.contentCase, request.contentID, request.uuid, request.lpt,
 				request.scoreList.Select(x => (double)x).ToArray(), request.pronunciation, request.impression, request.fluency };
-			ApiResult apiResult = null;
-			ApiConnection apiConnection = null;
-			yield return Connect(g_ServerUri + "/api/organization/end", JsonMapper.ToJson(requestParams), true, true, true, true, true, true, true,
-				(ret, apiRet) => {
-					apiResult = ret;
-					apiConnection = apiRet;
-				},
-				new ErrorHandler(errorHandler, false));
-
-			OrganizationEndResponse response = OrganizationEndResponse.ParseResult(apiResult);
-			if (response != null && result != null)
-			{
-				result(response, apiConnection);
-			}
+			yield return SessionRequest("/api/organization/end", requestParams, OrganizationEndResponse.ParseResult, result, errorHandler);
 		}
 
 		/// <summary>Reports how many lines were synthesized since the last report.</summary>
 		public IEnumerator AzureTTSCounter(Action<AzureTTSCounterResponse, ApiConnection> result, Action<Error> errorHandler = null)
 		{
-			object[] requestParams = new object[] { AzureSpeechServiceManager.SynthesisCount };
-			ApiResult apiResult = null;
-			ApiConnection apiConnection = null;
-			yield return Connect(g_ServerUri + "/api/organization/azure_tts_counter", JsonMapper.ToJson(requestParams), true, true, true, true, true, true, true,
-				(ret, apiRet) => {
-					apiResult = ret;
-					apiConnection = apiRet;
-				},
-				new ErrorHandler(errorHandler, false));
-
-			AzureTTSCounterResponse response = AzureTTSCounterResponse.ParseResult(apiResult);
-			if (response != null && result != null)
-			{
-				result(response, apiConnection);
-			}
+			yield return SessionRequest("/api/organization/azure_tts_counter", new object[] { AzureSpeechServiceManager.SynthesisCount }, AzureTTSCounterResponse.ParseResult, result, errorHandler);
 		}
 
 		/// <summary>Saves the learner's voice recognition setting (1: auto, 0: push to talk).</summary>
 		public IEnumerator SettingVoice(int value, Action<SettingVoiceResponse, ApiConnection> result, Action<Error> errorHandler = null)
 		{
-			object[] requestParams = new object[] { value };
-			ApiResult apiResult = null;
-			ApiConnection apiConnection = null;
-			yield return Connect(g_ServerUri + "/api/setting/voice", JsonMapper.ToJson(requestParams), true, true, true, true, true, true, true,
-				(ret, apiRet) => {
-					apiResult = ret;
-					apiConnection = apiRet;
-				},
-				new ErrorHandler(errorHandler, false));
-
-			SettingVoiceResponse response = SettingVoiceResponse.ParseResult(apiResult);
-			if (response != null && result != null)
-			{
-				result(response, apiConnection);
-			}
+			yield return SessionRequest("/api/setting/voice", new object[] { value }, SettingVoiceResponse.ParseResult, result, errorHandler);
 		}
 
 		public class AzureTTSCounterResponse : CodeOnlyResponse<AzureTTSCounterResponse> { }

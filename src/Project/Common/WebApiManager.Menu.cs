@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using BestHTTP.JSON.LitJson;
 using UnityEngine;
 
 namespace Project.Common
@@ -13,20 +12,7 @@ namespace Project.Common
 		{
 			InitReqCnt();
 			object[] requestParams = new object[] { PlayData.Instance.UserCode };
-			ApiResult apiResult = null;
-			ApiConnection apiConnection = null;
-			yield return Connect(g_ServerUri + "/api/auth/delete_account", JsonMapper.ToJson(requestParams), true, true, true, true, true, true, true,
-				(ret, apiRet) => {
-					apiResult = ret;
-					apiConnection = apiRet;
-				},
-				new ErrorHandler(errorHandler, false));
-
-			AccountDeleteResponse response = AccountDeleteResponse.ParseResult(apiResult);
-			if (response != null && result != null)
-			{
-				result(response, apiConnection);
-			}
+			yield return SessionRequest("/api/auth/delete_account", requestParams, AccountDeleteResponse.ParseResult, result, errorHandler);
 		}
 
 		/// <summary>
@@ -35,21 +21,7 @@ namespace Project.Common
 		/// </summary>
 		public IEnumerator AccountProfileUpdate(string studentCode, string nickName, Action<AccountProfileUpdateResponse, ApiConnection> result, Action<Error> errorHandler = null)
 		{
-			object[] requestParams = new object[] { studentCode, nickName };
-			ApiResult apiResult = null;
-			ApiConnection apiConnection = null;
-			yield return Connect(g_ServerUri + "/api/account/update_profile", JsonMapper.ToJson(requestParams), true, true, true, true, true, true, true,
-				(ret, apiRet) => {
-					apiResult = ret;
-					apiConnection = apiRet;
-				},
-				new ErrorHandler(errorHandler, false));
-
-			AccountProfileUpdateResponse response = AccountProfileUpdateResponse.ParseResult(apiResult);
-			if (response != null && result != null)
-			{
-				result(response, apiConnection);
-			}
+			yield return SessionRequest("/api/account/update_profile", new object[] { studentCode, nickName }, AccountProfileUpdateResponse.ParseResult, result, errorHandler);
 		}
 
 		/// <summary>

@@ -41,41 +41,13 @@ namespace Project.Common
 		/// <summary>The units of an affiliation (the older study home).</summary>
 		public IEnumerator OrganizationUnitList2(int affiliationId, int gameId, int organizationId, Action<OrganizationUnitListResponse, ApiConnection> result, Action<Error> errorHandler = null)
 		{
-			object[] requestParams = new object[] { affiliationId, gameId, organizationId };
-			ApiResult apiResult = null;
-			ApiConnection apiConnection = null;
-			yield return Connect(g_ServerUri + "/api/organization/unit_list", JsonMapper.ToJson(requestParams), true, true, true, true, true, true, true,
-				(ret, apiRet) => {
-					apiResult = ret;
-					apiConnection = apiRet;
-				},
-				new ErrorHandler(errorHandler, false));
-
-			OrganizationUnitListResponse response = OrganizationUnitListResponse.ParseResult(apiResult);
-			if (response != null && result != null)
-			{
-				result(response, apiConnection);
-			}
+			yield return SessionRequest("/api/organization/unit_list", new object[] { affiliationId, gameId, organizationId }, OrganizationUnitListResponse.ParseResult, result, errorHandler);
 		}
 
 		/// <summary>The lessons of a unit, with their contents and the learner's medals.</summary>
 		public IEnumerator OrganizationLessonList(int unitId, int affiliationId, int teachingMaterialsId, Action<OrganizationLessonListResponse, ApiConnection> result, Action<Error> errorHandler = null)
 		{
-			object[] requestParams = new object[] { unitId, affiliationId, teachingMaterialsId };
-			ApiResult apiResult = null;
-			ApiConnection apiConnection = null;
-			yield return Connect(g_ServerUri + "/api/organization/lesson_list", JsonMapper.ToJson(requestParams), true, true, true, true, true, true, true,
-				(ret, apiRet) => {
-					apiResult = ret;
-					apiConnection = apiRet;
-				},
-				new ErrorHandler(errorHandler, false));
-
-			OrganizationLessonListResponse response = OrganizationLessonListResponse.ParseResult(apiResult);
-			if (response != null && result != null)
-			{
-				result(response, apiConnection);
-			}
+			yield return SessionRequest("/api/organization/lesson_list", new object[] { unitId, affiliationId, teachingMaterialsId }, OrganizationLessonListResponse.ParseResult, result, errorHandler);
 		}
 
 		/// <summary>A material's units: [code, [[unitId, unitTitle], ...]].</summary>

@@ -20,60 +20,19 @@ namespace Project.Common
 		{
 			object[] requestParams = new object[] { affiliationId, teachingMaterialsId, contentCase, contentID, uuid, lpt, totalTime,
 				games.Select(g => new int[] { g.Id, g.timeUp, g.Count }).ToArray() };
-			ApiResult apiResult = null;
-			ApiConnection apiConnection = null;
-			yield return Connect(g_ServerUri + "/api/minigame/end2_org", JsonMapper.ToJson(requestParams), true, true, true, true, true, true, true,
-				(ret, apiRet) => {
-					apiResult = ret;
-					apiConnection = apiRet;
-				},
-				new ErrorHandler(errorHandler, false));
-
-			OrganizationEndResponse response = OrganizationEndResponse.ParseResult(apiResult);
-			if (response != null && result != null)
-			{
-				result(response, apiConnection);
-			}
+			yield return SessionRequest("/api/minigame/end2_org", requestParams, OrganizationEndResponse.ParseResult, result, errorHandler);
 		}
 
 		/// <summary>Ends a general user's mini game: its score, total time (ms) and each question's time (ms) and right (1) or not (0).</summary>
 		public IEnumerator MiniGameEnd2(int contentID, int totalScore, int totalTime, List<OrgGame> games, Action<MiniGameEnd2Response, ApiConnection> result, Action<Error> errorHandler = null)
 		{
-			object[] requestParams = new object[] { contentID, totalScore, totalTime, games.Select(g => new int[] { g.timeUp, g.Count }).ToArray() };
-			ApiResult apiResult = null;
-			ApiConnection apiConnection = null;
-			yield return Connect(g_ServerUri + "/api/minigame/end2", JsonMapper.ToJson(requestParams), true, true, true, true, true, true, true,
-				(ret, apiRet) => {
-					apiResult = ret;
-					apiConnection = apiRet;
-				},
-				new ErrorHandler(errorHandler, false));
-
-			MiniGameEnd2Response response = MiniGameEnd2Response.ParseResult(apiResult);
-			if (response != null && result != null)
-			{
-				result(response, apiConnection);
-			}
+			yield return SessionRequest("/api/minigame/end2", new object[] { contentID, totalScore, totalTime, games.Select(g => new int[] { g.timeUp, g.Count }).ToArray() }, MiniGameEnd2Response.ParseResult, result, errorHandler);
 		}
 
 		/// <summary>Gives up the mini game of a content.</summary>
 		public IEnumerator MiniGameRetire(int contentID, Action<MiniGameRetireResponse, ApiConnection> result, Action<Error> errorHandler = null)
 		{
-			object[] requestParams = new object[] { contentID };
-			ApiResult apiResult = null;
-			ApiConnection apiConnection = null;
-			yield return Connect(g_ServerUri + "/api/minigame/retire", JsonMapper.ToJson(requestParams), true, true, true, true, true, true, true,
-				(ret, apiRet) => {
-					apiResult = ret;
-					apiConnection = apiRet;
-				},
-				new ErrorHandler(errorHandler, false));
-
-			MiniGameRetireResponse response = MiniGameRetireResponse.ParseResult(apiResult);
-			if (response != null && result != null)
-			{
-				result(response, apiConnection);
-			}
+			yield return SessionRequest("/api/minigame/retire", new object[] { contentID }, MiniGameRetireResponse.ParseResult, result, errorHandler);
 		}
 
 		public class MiniGameRetireResponse : CodeOnlyResponse<MiniGameRetireResponse> { }
