@@ -201,7 +201,7 @@ public class ResultTests
     [Fact]
     public void AnswerRateWithNoQuestionsIsZero()
     {
-        using var app = ResultOf(5007, d => d.StudyEnd = new StudyEnd { questionsNum = 0, correctNum = 0, medal = 5, talkEval = 6 });
+        using var app = ResultOf(5007, d => d.StudyEnd = new StudyEnd { questionsNum = 0, correctNum = 0, medal = 4, talkEval = 6 });
         app.Run("tap _nextBtn\nwait 3");
         Assert.Equal("0", Text("_achievementRate"));
         Assert.Equal("0", Text("_answerTotalText"));

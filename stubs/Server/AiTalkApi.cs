@@ -10,7 +10,7 @@ namespace StandIn.Server
         /// <summary>
         /// [contentCase, contentID, nEvaluation, nJudgement, lpt, [line, ...], affiliationId, teachingMaterialsId, medal,
         /// speechCount, maxSpeech, totalScore, uuid] (session; the uuid of an AI conversation started) → [0]. The
-        /// content's clears and best medal (as a lesson's end keeps them: 5 is none) are kept; the conversation is over.
+        /// content's clears and best medal (as a lesson's end keeps them: 4 is none) are kept; the conversation is over.
         /// </summary>
         public static Reply End(Request r)
         {
@@ -22,7 +22,7 @@ namespace StandIn.Server
             int medal = r.Int(8);
             if (!a.Progress.TryGetValue(talk.Content.Id, out Progress p)) a.Progress[talk.Content.Id] = p = new Progress();
             p.ClearCnt++;
-            if (medal >= 1 && medal != 5 && (p.Medal == 0 || medal < p.Medal)) p.Medal = medal;
+            if (medal >= 1 && medal != 4 && (p.Medal == 0 || medal < p.Medal)) p.Medal = medal;
             return Reply.Ok();
         }
 

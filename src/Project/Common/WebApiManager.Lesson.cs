@@ -106,7 +106,7 @@ namespace Project.Common
 		/// <summary>
 		/// A content's end: [code, [questionsNum, correctNum, pronunciationEval, impressionEval, fluencyEval,
 		/// talkEval, judgement, medal, middleItemName]]; an evaluation runs from 1 (best) to 6, a medal from 1 (gold)
-		/// to 5 (none).
+		/// to 4 (none).
 		/// </summary>
 		public class OrganizationEndResponse
 		{
