@@ -71,8 +71,19 @@ namespace StandIn.Server
             }
             try
             {
-                byte[] bytes = Encoding.UTF8.GetBytes(reply.Body.ToString(Formatting.None));
-                context.Response.StatusCode = reply.Status;
+                WriteJson(context, reply.Status, reply.Body);
+            }
+            catch (ObjectDisposedException) { }
+            return reply.Status;
+        }
+
+        /// <summary>Answers with the status and the JSON value; a client that has gone is no error.</summary>
+        public static void WriteJson(HttpListenerContext context, int status, JToken body)
+        {
+            try
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));
+                context.Response.StatusCode = status;
                 context.Response.ContentType = "application/json; charset=utf-8";
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -80,8 +91,6 @@ namespace StandIn.Server
             }
             catch (HttpListenerException) { }
             catch (IOException) { }
-            catch (ObjectDisposedException) { }
-            return reply.Status;
         }
     }
 }

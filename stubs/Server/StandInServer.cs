@@ -227,16 +227,9 @@ namespace StandIn.Server
             lock (logLock) Log?.WriteLine($"{http.HttpMethod} {path} {reply.Status} {reply.Body[0]}");
             try
             {
-                byte[] bytes = Encoding.UTF8.GetBytes(reply.Body.ToString(Formatting.None));
-                context.Response.StatusCode = reply.Status;
-                context.Response.ContentType = "application/json; charset=utf-8";
-                context.Response.ContentLength64 = bytes.Length;
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                RawExchange.WriteJson(context, reply.Status, reply.Body);
             }
             catch (Exception) when (disposed) { }
-            catch (HttpListenerException) { }
-            catch (IOException) { }
         }
 
         private static string ReadBody(HttpListenerRequest http)
