@@ -97,12 +97,14 @@ namespace UnityEngine
         {
             Thread.Yield();
             var watch = System.Diagnostics.Stopwatch.StartNew();
+            int busy = BusyWorkers();
             // Threads busy when the run began may end since: the baseline follows them down.
-            s_BusyBaseline = Math.Min(s_BusyBaseline, BusyWorkers());
-            while (WorkQueued() || BusyWorkers() > s_BusyBaseline)
+            s_BusyBaseline = Math.Min(s_BusyBaseline, busy);
+            while (WorkQueued() || busy > s_BusyBaseline)
             {
-                if (watch.ElapsedMilliseconds > 10000) { s_BusyBaseline = BusyWorkers(); return; }
+                if (watch.ElapsedMilliseconds > 10000) { s_BusyBaseline = busy; return; }
                 Thread.Sleep(1);
+                busy = BusyWorkers();
             }
         }
 
