@@ -1,3 +1,4 @@
+using Project.Common;
 using Xunit;
 
 /// <summary>J01–J04, J10: logins, the saved account, the terms, QR codes, and the web API's error handling.</summary>
@@ -10,8 +11,14 @@ public class AccountTests
     [Fact]
     public void IdPasswordLoginAgreesToTermsReachesMaterialsAndIsRestoredAtNextStart()
     {
-        using var app = new App(withServer: true);
-        var shown = app.Run(ToLoginPanel + LogIn("S0001", "pass1234") + "tap OkButton\nwait 1\nshow\ntap m_okButton\nwait 4");
+        using var refused = new App(withServer: true);
+        refused.Run(ToLoginPanel + LogIn("S0002", "pass2345") + "tap OkButton\nwait 1\ntap m_cancelButton\nwait 6");
+        Assert.Equal(0, refused.Server.State.Account("S0002").TermVer);
+        Assert.True(UserDataSave.Instance.IsAccountCountNone());
+
+        using var app = new App(refused.PersistentPath, refused.Server);
+        Assert.DoesNotContain("利用規約", app.Run("wait 6\nshow"));
+        var shown = app.Run("tap _idPasswordLoginButton\nwait 3\n" + LogIn("S0001", "pass1234") + "tap OkButton\nwait 1\nshow\ntap m_okButton\nwait 4");
         Assert.Contains("利用規約", shown);
         Assert.Equal("OrganizationRegistList", app.Scene);
         Assert.Equal(1, app.Server.State.Account("S0001").TermVer);
@@ -57,6 +64,11 @@ public class AccountTests
 
         var known = app.Run("qr omtnc/org1/aff1/qr-0001\ntap m_okButton\nwait 4\nshow");
         Assert.Contains("団体登録完了", known);
+
+        using var shared = new App(withServer: true);
+        var classes = shared.Run("wait 3\ntap _qrLoginButton\nwait 3\nqr omtnc///qr-shared-01\nwait 4\ntap m_okButton\nwait 4\nshow");
+        Assert.Contains("Text \"1年A組\"", classes);
+        Assert.Contains("m_materialNameText \"はじめての英会話\"", shared.Run("tap _classButtonPrefab(Clone)\nwait 4\nshow"));
 
         using var fresh = new App(withServer: true);
         fresh.Run("wait 3\ntap _qrLoginButton\nwait 3\nqr omtnc/new/org1/aff1/qr-new-0002\nwait 4");

@@ -11,12 +11,12 @@ public class MenuTests
         $"wait 3\ntap _idPasswordLoginButton\nwait 3\ntype _loginIdField {id}\ntype _passwordField {password}\ntap _loginButton\nwait 2\n";
 
     /// <summary>An organisation account, made paid by the test, through its material's first unit to the study home.</summary>
-    static App AtStudyHome(string id, string password)
+    static App AtStudyHome(string id, string password, string material = "はじめての英会話")
     {
         var app = new App(withServer: true);
         app.Server.State.SetPaid(id, true);
         app.Run(LogIn(id, password) + "tap OkButton\nwait 1\ntap m_okButton\nwait 4\n"
-            + "tap はじめての英会話/m_button\nwait 1\ntap はじめての英会話/m_envUnitContentLayoutGroup/envision_unit_content(Clone)/_button\nwait 1\n"
+            + $"tap {material}/m_button\nwait 1\ntap {material}/m_envUnitContentLayoutGroup/envision_unit_content(Clone)/_button\nwait 1\n"
             + "tap m_okButton\nwait 8");
         return app;
     }
@@ -29,15 +29,14 @@ public class MenuTests
         return app;
     }
 
-    /// <summary>
-    /// The general account (no organisation, so no material): the study home loaded directly, its first-login
-    /// nickname entered from the random names, the lesson list's error (no unit) closed, then the my page.
-    /// </summary>
-    static App GeneralAtMyPage()
+    /// <summary>The general account (no organisation; its own material) through the screens to the study home.</summary>
+    static App GeneralAtStudyHome() => AtStudyHome("G0001", "pass5678", "英語はじめの一歩");
+
+    /// <summary>The general account's study home, its first-login nickname entered from the random names, past the news, then the my page.</summary>
+    static App GeneralAtMyPage(App app = null)
     {
-        var app = new App(withServer: true);
-        app.Run(LogIn("G0001", "pass5678") + "tap m_okButton\nwait 4\nload StudyHome\nwait 6\n"
-            + "tap m_randomButton\ntap m_okButton\nwait 4\ntap m_okButton\nwait 2\ntap _myPageButton\nwait 3");
+        app ??= GeneralAtStudyHome();
+        app.Run("tap m_randomButton\ntap m_okButton\nwait 4\ntap _closeButton\nwait 1\ntap _myPageButton\nwait 3");
         return app;
     }
 
@@ -122,6 +121,7 @@ public class MenuTests
         app.Run("tap envision_home_ok_small_popup(Clone)/m_okButton\nwait 6");
         Assert.Equal("Title", app.Scene);
         Assert.True(UserDataSave.Instance.IsAccountCountNone());
+        Assert.Contains("ログインIDまたはパスワードが正しくありません。\\n(-11020)", app.Run(LogIn("G0001", "pass5678") + "show"));
     }
 
     [Fact]
@@ -179,7 +179,9 @@ public class MenuTests
     [Fact]
     public void NicknameAskedAtFirstLoginIsSavedAndATooLongNameIsMarked()
     {
-        using var app = GeneralAtMyPage();
+        using var app = GeneralAtStudyHome();
+        Assert.Contains("m_okButton <button off>", app.Run("show"));
+        GeneralAtMyPage(app);
         string registered = app.Server.State.Account("G0001").NickName;
         Assert.False(string.IsNullOrEmpty(registered));
         var marked = app.Run("tap _userNameButton\nwait 1\ntype _inputField とても長いなまえのユーザーです\ntap m_okButton\nwait 1\nshow");

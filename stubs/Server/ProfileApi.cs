@@ -31,13 +31,14 @@ namespace StandIn.Server
 
         /// <summary>
         /// [userCode] (session of that account) → [0]: the account and its sessions are gone. An organisation's
-        /// account is deleted by the organisation, not by the learner: -14020.
+        /// account is deleted by the organisation, not by the learner: -14020. A general account's materials come
+        /// from the organisation of ID 0 in the data, which is no organisation to the app.
         /// </summary>
         public static Reply DeleteAccount(Request r)
         {
             Account account = r.Account();
             if (r.Str(0) != account.UserCode) throw Errors.BadRequest;
-            if (!string.IsNullOrEmpty(account.Organization)) throw OrganizationAccount;
+            if (r.State.Organization(account.Organization)?.Id > 0) throw OrganizationAccount;
             r.State.Delete(account);
             return Reply.Ok();
         }

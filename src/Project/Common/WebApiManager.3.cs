@@ -205,7 +205,8 @@ namespace Project.Common
 
 		/// <summary>
 		/// Where a login leads: first the terms of use when the account has not agreed to the version in force
-		/// (agreeing runs CheckAuthAgree, refusing goes back to Title), else the teaching material list.
+		/// (agreeing runs CheckAuthAgree, refusing forgets the account saved on the device and goes back to Title),
+		/// else the teaching material list.
 		/// </summary>
 		public IEnumerator GoOnAfterLogin()
 		{
@@ -222,6 +223,7 @@ namespace Project.Common
 				PopupManager.ReleasePopupEnvision_OkcancelBlueSmall();
 				if (agreed == false)
 				{
+					UserDataSave.Instance.DataDelete(PlayData.Instance.accountLoginResponseData.userCode);
 					SceneChanger.LoadScene(SceneChanger.Scene.Title, SceneChanger.TransType.Loading);
 					yield break;
 				}
