@@ -54,7 +54,7 @@ namespace UnityEngine.EventSystems
             if (!Usable(target)) return false;
             var field = target.GetComponent<UI.InputField>();
             if (field == null || !field.IsActive() || !field.interactable) return false;
-            field.TypeText(text ?? "");
+            EngineHost.Guard(() => field.TypeText(text ?? ""));
             return true;
         }
 
