@@ -114,8 +114,8 @@ namespace UnityEngine.EventSystems
                 foreach (var c in handlers)
                 {
                     if (!Object.IsAlive(c) || c is Behaviour b && !b.isActiveAndEnabled) continue;
-                    EngineHost.Guard(() => call((T)(object)c));
                     ran |= !(c is UI.Selectable s && !s.interactable);
+                    EngineHost.Guard(() => call((T)(object)c));
                 }
                 return ran;
             }
