@@ -158,7 +158,7 @@ public class Player
         string persistent = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "EnglishStudyPlayer");
         for (int i = 0; i + 1 < args.Length; i++)
         {
-            if (args[i] == "--persistent") persistent = args[++i];
+            if (args[i] == "--persistent") persistent = Path.GetFullPath(args[++i]);
             else if (args[i] == "--log") Debug.LogPath = args[++i];
         }
         Debug.isDebugBuild = args.Contains("--debug-build");
