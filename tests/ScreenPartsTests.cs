@@ -42,7 +42,6 @@ public class ScreenPartsTests
     public void J35_StoryHeaderButtonOpensOneStudyRetireScreen()
     {
         using var app = AtStudyHome();
-        PlayData.Instance.PlayGameId = 1;
         app.Run("load Story\nwait 3\ntap HeaderButton\nwait 1\ntap HeaderButton\nwait 1");
         var canvas = GameObject.Find("uGuiCanvas").transform;
         Assert.NotNull(canvas.Find("envision_study_retire_popup(Clone)"));

@@ -10,13 +10,12 @@ public class StoryTests
 
     static string Text(string name) => GameObject.Find(name).GetComponent<Text>().text;
 
-    /// <summary>The paid account at its study home, the story the play game id names loaded (nothing in the app opens the scene).</summary>
-    static App AtStory(int storyId)
+    /// <summary>The paid account at its study home, no content picked: the play game id 0 names the sample story (nothing in the app opens the scene).</summary>
+    static App AtStory()
     {
         var app = new App(withServer: true);
         app.Server.State.SetPaid("S0001", true);
         app.Run(LogIn + "tap はじめての英会話/m_button\nwait 4");
-        PlayData.Instance.PlayGameId = storyId;
         app.Run("load Story\nwait 3");
         return app;
     }
@@ -24,7 +23,7 @@ public class StoryTests
     [Fact]
     public void J29_StoryPlaysEachLineAndItsEndIsSentBeforeTheResult()
     {
-        using var app = AtStory(1);
+        using var app = AtStory();
         Assert.Equal("Emmy", Text("_nameText"));
         Assert.Equal("Hi! I'm Emmy. Welcome to our school.", Text("_englishText"));
         int played = AudioSource.Played.Count;
@@ -35,15 +34,15 @@ public class StoryTests
         Assert.Equal("はじめまして。ジョンです。", Text("_japaneseText"));
         app.Run("tap _nextButton\nwait 1\ntap _nextButton\nwait 4");
         Assert.Equal("Result", app.Scene);
-        Assert.Equal(1, app.Server.State.Account("S0001").Progress[1].ClearCnt);
+        Assert.Equal(1, app.Server.State.Account("S0001").Progress[0].ClearCnt);
     }
 
     [Fact]
     public void J29_RetireKeepsThePartOnTheServerAndGoesHome_AMissingStoryGoesHomeToo()
     {
-        using var app = AtStory(1);
+        using var app = AtStory();
         app.Run("tap _nextButton\nwait 1\ntap _retireButton\nwait 4");
-        Assert.Equal(2, app.Server.State.Account("S0001").StoryRetireParts[1]);
+        Assert.Equal(2, app.Server.State.Account("S0001").StoryRetireParts[0]);
         // An organisation's home is the study home.
         Assert.Equal("StudyHome", app.Scene);
 
