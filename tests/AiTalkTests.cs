@@ -204,6 +204,15 @@ public class AiTalkTests
         Assert.Equal(EnvisionAITalkButtonController.Status.Speak, UnityEngine.Object.FindObjectOfType<EnvisionAITalkButtonController>().GetScenarioStatus());
         app.Run("say Because it is fun\nwait 8");
         Assert.Equal("Oh, because it is fun! What do you like to do on weekends?", Partner);
+
+        // Push to talk: a voice replayed in the log, the talk button works again once the log is closed.
+        using var push = AtStudyHome();
+        push.Run(OpenTalk2 + "tap m_micBtn\nwait 1\ntap m_pushButton\nwait 1\ntap m_backButton\nwait 1\ntap m_ok\nwait 10\ntap m_talkButton\nwait 1\nsay My name is Ken\nwait 2\ntap m_endTalkButton\nwait 8");
+        push.Run("tap m_menuButton\nwait 1\ntap m_logButton\nwait 2\ntap Npc/voiceIcon\nwait 4\ntap m_envCloseButton\nwait 2");
+        Assert.True(GameObject.Find("m_talkButton").GetComponent<Button>().interactable);
+        push.Run("tap m_talkButton\nwait 1\nsay I like soccer and music\nwait 2\ntap m_endTalkButton\nwait 20");
+        Assert.Equal("I like soccer and music", Log.Last(l => l.Name == "Player").EnglishText);
+        Assert.Equal(2, Log.Count(l => l.Name == "Feedback"));
     }
 
     [Fact]

@@ -2537,7 +2537,7 @@ namespace Project.Common {
           StartJulius();
         }
       } else {
-        m_micEventCtrl.ChangeMicStatus(EnvisionAITalkButtonController.MicStatus.push);
+        m_micEventCtrl.ChangeMicStatus(EnvisionAITalkButtonController.MicStatus.push, true);
       }
     }
 
