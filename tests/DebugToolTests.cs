@@ -20,7 +20,6 @@ public class DebugToolTests
             using var app = new App(withServer: true);
             app.Server.State.SetPaid("S0001", true);
             app.Run(LogIn + OpenLesson);
-            PlayData.Instance.isDebugEvalEdit = true;
             app.Run("tap Content1/_button\nwait 3\ntap m_okButton\nwait 5\nshow");
             Assert.Equal("EnvisionTranslation", app.Scene);
 
@@ -39,6 +38,13 @@ public class DebugToolTests
             Assert.Null(GameObject.Find("DebugJuliusVoiceLevelEdit(Clone)"));
         }
         finally { UnityEngine.Debug.isDebugBuild = false; }
+
+        // A normal build shows no score edit.
+        using var normal = new App(withServer: true);
+        normal.Server.State.SetPaid("S0001", true);
+        normal.Run(LogIn + OpenLesson + "tap Content1/_button\nwait 3\ntap m_okButton\nwait 5");
+        Assert.Equal("EnvisionTranslation", normal.Scene);
+        Assert.Null(GameObject.Find("ScenarioDebugButton"));
     }
 
     [Fact]

@@ -239,7 +239,7 @@ namespace Project.Common
         public float DebugImpression;
         public float DebugFluency;
         /// <summary>The score edit and the right/wrong buttons on the practice screens.</summary>
-        public bool isDebugEvalEdit;
+        public bool isDebugEvalEdit = UnityEngine.Debug.isDebugBuild;
         public bool isDebugMemory;
         /// <summary>Quests started from the debug scene (by questNameDebug), and their questions kept in order.</summary>
         public bool isQuestDebug;
