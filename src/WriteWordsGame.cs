@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Root of the WriteWordsGame scene: a button for each letter that has sample strokes; a tap draws the letter's
-/// strokes (DrawLine). Back leads to the study home.
+/// strokes (DrawLine), in place of a letter still drawing. Back leads to the study home.
 /// </summary>
 public class WriteWordsGame : MonoBehaviour
 {
@@ -14,6 +14,7 @@ public class WriteWordsGame : MonoBehaviour
     [SerializeField] private Transform _letterListContent = default;
     [SerializeField] private Button _letterButtonPrefab = default;
     [SerializeField] private Button _backButton = default;
+    private Coroutine _drawing;
 
     private void Start()
     {
@@ -23,7 +24,11 @@ public class WriteWordsGame : MonoBehaviour
             button.gameObject.SetActive(true);
             button.name = letter.ToString();
             button.GetComponentInChildren<Text>().text = letter.ToString();
-            button.onClick.AddListener(() => StartCoroutine(_drawLine.OnClickButton(letter)));
+            button.onClick.AddListener(() =>
+            {
+                if (_drawing != null) StopCoroutine(_drawing);
+                _drawing = StartCoroutine(_drawLine.OnClickButton(letter));
+            });
         }
         _backButton.onClick.AddListener(() => SceneChanger.LoadScene(SceneChanger.Scene.StudyHome, SceneChanger.TransType.Loading));
     }

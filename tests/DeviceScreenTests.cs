@@ -26,5 +26,10 @@ public class DeviceScreenTests
         var drawn = app.Run("wait 3\nshow");
         Assert.Contains("Stroke (line of 11 points)", drawn);
         Assert.Contains("Stroke (line of 19 points)", drawn);
+
+        // A letter tapped while another draws takes its place and is drawn alone.
+        var replaced = app.Run("tap a\nwait 0.2\ntap c\nwait 4\nshow");
+        Assert.Single(replaced.Split('\n'), l => l.Contains("Stroke ("));
+        Assert.Contains("Stroke (line of 17 points)", replaced);
     }
 }
