@@ -5,7 +5,7 @@ using System;
 
 /// <summary>
 /// Debug panel whose slider values replace the Julius scores whenever the debug answer count is not
-/// -1.
+/// -1; opening it turns that path on (count 0).
 /// </summary>
 public class DebugScore : MonoBehaviour
 {
@@ -40,6 +40,7 @@ public class DebugScore : MonoBehaviour
         PlayData.Instance.DebugImpression = 100.0f;
         PlayData.Instance.DebugFluency = 100.0f;
         PlayData.Instance.DebugHiddenChoice = false;
+        PlayData.Instance.isDebugSayItAnswerCount = 0;
         m_hiddenChoice.isOn = false;
         // スライダー初期化
         m_pronunciationSlider.value = PlayData.Instance.DebugPronunciation;

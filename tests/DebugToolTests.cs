@@ -25,8 +25,11 @@ public class DebugToolTests
 
             app.Run("tap ScenarioDebugButton\nwait 1");
             Assert.Equal("100", Text("m_pronunciationSlider/ValueText"));
-            app.Run("tap DebugScore(Clone)/m_closeButton\nwait 1");
+            app.Run("swipe m_pronunciationSlider left\nswipe m_impressionSlider left\nswipe m_fluencySlider left\ntap DebugScore(Clone)/m_closeButton\nwait 1");
             Assert.Null(GameObject.Find("DebugScore(Clone)"));
+            // The scores set there are the answer's, whatever is said.
+            app.Run("say Hello\nwait 4");
+            Assert.Equal(0f, PlayData.Instance.Score);
 
             app.Run("tap DebugJuliusVoiceLevel\nwait 1");
             Assert.Equal("2000", GameObject.Find("m_lvInputField").GetComponent<InputField>().text);

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's UI controls: Selectable, Button, Toggle (and its ToggleGroup), Slider. They
 // keep their state and fire their events; a click (from the host's PointerInput) presses a Button or flips a
-// Toggle when it is active and interactable.
+// Toggle when it is active and interactable, and a drag moves a Slider (its track taken as 400 wide).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -77,9 +77,14 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Slider : Selectable
+    public class Slider : Selectable, IDragHandler
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
+
+        public void OnDrag(PointerEventData eventData)
+        {
+            if (IsActive() && interactable) value += eventData.delta.x / 400f * (m_MaxValue - m_MinValue);
+        }
 
         [SerializeField] float m_MinValue;
         [SerializeField] float m_MaxValue = 1f;
