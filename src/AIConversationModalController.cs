@@ -284,7 +284,7 @@ public class AIConversationModalController : MonoBehaviour
         var charaId = PlayData.Instance.isOrganizationLessonLists.contens
             .FirstOrDefault(x => x.contentID == PlayData.Instance.PlayGameInfo.smallItem.id).characterList;
 
-        PlayData.Instance.m_playCharacterNameEn = charaId.FirstOrDefault(x => x.characterNameEn == defaultCharacterName).characterNameEn;
+        PlayData.Instance.m_playCharacterNameEn = charaId?.FirstOrDefault(x => x.characterNameEn == defaultCharacterName).characterNameEn;
 
         PlayData.Instance.charaIdList = charaId;
 
