@@ -426,8 +426,12 @@ public class AIConversationRreturnModalController : MonoBehaviour
         var CharaList = character.charaInfoList;
         if (CharaList != null)
         {
-            SetCharacterIcon(PlayData.Instance.m_playCharacterID, CharaList.FirstOrDefault(x => x.characterId == PlayData.Instance.m_playCharacterID).characterNameJp);
-            PlayData.Instance.m_playCharacterNameEn = CharaList.FirstOrDefault(x => x.characterId == PlayData.Instance.m_playCharacterID).characterNameEn;
+            var playChara = CharaList.FirstOrDefault(x => x.characterId == PlayData.Instance.m_playCharacterID);
+            if (playChara != null)
+            {
+                SetCharacterIcon(PlayData.Instance.m_playCharacterID, playChara.characterNameJp);
+                PlayData.Instance.m_playCharacterNameEn = playChara.characterNameEn;
+            }
         }
     }
 
