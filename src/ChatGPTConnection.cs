@@ -435,7 +435,7 @@ public class ChatGPTConnection : MonoBehaviour
             if (_isUseTemperature && _isUseLogitBias)
             {
                 ChatGPTCompletionRequestModel chatGPTCompletionRequestModel = new ChatGPTCompletionRequestModel { model = _model, messages = msgList, temperature = _temperature, logit_bias = this.logitBias };
-                payload = JsonUtility.ToJson(chatGPTCompletionRequestModel);
+                payload = JsonConvert.SerializeObject(chatGPTCompletionRequestModel);
                 Debug.Log("GPT Options : all Param");
             }
             else if (_isUseTemperature)
@@ -447,7 +447,7 @@ public class ChatGPTConnection : MonoBehaviour
             else if (_isUseLogitBias)
             {
                 ChatGPTCompletionRequestModelOnlyLogit chatGPTCompletionRequestModel = new ChatGPTCompletionRequestModelOnlyLogit { model = _model, messages = msgList, logit_bias = this.logitBias };
-                payload = JsonUtility.ToJson(chatGPTCompletionRequestModel);
+                payload = JsonConvert.SerializeObject(chatGPTCompletionRequestModel);
                 Debug.Log("GPT Options : only Logit");
             }
             else
@@ -1175,7 +1175,7 @@ public class ChatGPTConnection : MonoBehaviour
             if (_isUseTemperature && _isUseLogitBias)
             {
                 ChatGPTCompletionRequestModel chatGPTCompletionRequestModel = new ChatGPTCompletionRequestModel { model = string.IsNullOrEmpty(feedBackModle) ? _model : feedBackModle, messages = messages, temperature = temperature, logit_bias = this.logitBias };
-                payload = JsonUtility.ToJson(chatGPTCompletionRequestModel);
+                payload = JsonConvert.SerializeObject(chatGPTCompletionRequestModel);
                 Debug.Log("GPT Options : all Param");
             }
             else if (_isUseTemperature)
@@ -1187,7 +1187,7 @@ public class ChatGPTConnection : MonoBehaviour
             else if (_isUseLogitBias)
             {
                 ChatGPTCompletionRequestModelOnlyLogit chatGPTCompletionRequestModel = new ChatGPTCompletionRequestModelOnlyLogit { model = string.IsNullOrEmpty(feedBackModle) ? _model : feedBackModle, messages = messages, logit_bias = this.logitBias };
-                payload = JsonUtility.ToJson(chatGPTCompletionRequestModel);
+                payload = JsonConvert.SerializeObject(chatGPTCompletionRequestModel);
                 Debug.Log("GPT Options : only Logit");
             }
             else
@@ -1510,6 +1510,8 @@ public class ChatGPTConnection : MonoBehaviour
             },
             (error) =>
             {
+                Debug.LogWarning("チケット返却リクエストに失敗しました");
+                SceneChanger.LoadScene(SceneChanger.Scene.StudyHome, SceneChanger.TransType.Loading);
             });
         });
         if (PlayData.Instance.isDebugBuild)
