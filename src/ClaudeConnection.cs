@@ -901,7 +901,7 @@ public class ClaudeConnection : MonoBehaviour
                 _feedbackData = responseContent;
                 Debug.Log("フィードバックの中身" + _feedbackData);
 
-                _allFeedbackData = ConvertingDictionary(_feedbackData);
+                _allFeedbackData = ConvertingDictionary(_feedbackData) ?? new Dictionary<string, string>();
 
                 if (PlayData.Instance.isDebugBuild)
                 {
@@ -1542,6 +1542,8 @@ public class ClaudeConnection : MonoBehaviour
 
                }, (Error error) =>
                {
+                   Debug.LogWarning("チケット返却リクエストに失敗しました");
+                   SceneChanger.LoadScene(SceneChanger.Scene.StudyHome, SceneChanger.TransType.Loading);
                });
            }, null);
 
