@@ -666,9 +666,9 @@ public class EnvisionReadingManager : EnvisionSayItManager
                     }
                     else
                     {
-                        // Unlike the debug branch, which passes inCnt, this lookup passes the
-                        // constant 1 as the second argument.
-                        AudioClip audioClip = DataManager.Instance.GetSpkngTrAudioClip(questId, 1);
+                        // As in the debug branch, this lookup passes inCnt as the second
+                        // argument.
+                        AudioClip audioClip = DataManager.Instance.GetSpkngTrAudioClip(questId, inCnt);
                         if (audioClip != null)
                         {
                             playTime = audioClip.length;
