@@ -127,8 +127,8 @@ public class EnvisionTranslationManager : EnvisionSayItManager
             // except inside the fifth field (index 4).
             List<List<string>> csvDatas = new List<List<string>>(); // csvの中身を入れるリスト;
             StringReader reader = new StringReader(csv_TextAsset.text);
-            // This flag is declared outside the line loop, so it carries over from line to line.
-            // After the first quote seen in any line's fifth field, every later quote in a fifth
+            // This flag is declared outside the line loop and reset at the start of each line.
+            // After the first quote seen in a line's fifth field, every later quote in that
             // field is handled by the "kept as text" branch.
             bool isCommaExist = false;
             while (reader.Peek() > -1)
@@ -139,6 +139,7 @@ public class EnvisionTranslationManager : EnvisionSayItManager
                 var tmpData = new List<string>(); // 1行の情報を一時保存するリスト
                 bool isIndoubleQuotes = false;
                 bool isCommaExistCheck = false;
+                isCommaExist = false;
                 foreach (char word in lines)
                 {
                     if (word == '"') //「""」の間に「,」が入っているかを判定
@@ -353,7 +354,7 @@ public class EnvisionTranslationManager : EnvisionSayItManager
             }
 
             //該当Nに対応する正解コードを保存
-            Project.Common.QuestionDetails questionDetails = GetQuestionDetails(m_packId, m_dictId);
+            Project.Common.QuestionDetails questionDetails = m_questionDetails;
             // If there are no details, m_rightAnswerCode keeps the previous question's code.
             if (questionDetails != null)
             {
