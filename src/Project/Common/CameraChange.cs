@@ -35,7 +35,7 @@ namespace Project.Common
         {
             // Buttons are rebuilt only when the device count changes. Otherwise the existing
             // buttons are reused and just relabelled.
-            if(_cameraDeviceList.Count != devices.Length)
+            if(_cameraDeviceList.Count == 0 || _cameraDeviceList.Count != devices.Length)
             {
                 var check = 0;
                 foreach (Transform trans in _scrollRect.content)
@@ -59,7 +59,7 @@ namespace Project.Common
             }
             // The sprite arrays are read by the same index i, so each needs at least as many
             // entries as there are buttons.
-            for (int i = 0; i < _cameraDeviceList.Count; i++)
+            for (int i = 0; i < _cameraDeviceList.Count && i < devices.Length; i++)
             {
                 var cameraButton = _cameraDeviceList[i].GetComponent<CameraChangeButton>();
                 cameraButton.SetSprite(_cameraSpriets[i], _cameraSelectSpriets[i], devices[i]);
