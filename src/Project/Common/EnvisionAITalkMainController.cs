@@ -560,7 +560,7 @@ namespace Project.Common {
       // バックアップデータの読み取り
       PlayData.AIRetryData bkUpData = PlayData.Instance.ReadBackUpData(PlayData.Instance.isAffiliationID, PlayData.Instance.isTeachingMaterialsID, PlayData.Instance.PlayGameInfo.smallItem.id);
       if(bkUpData != null) {
-        if(bkUpData.MessageList != null && bkUpData.TalkLogList != null) {
+        if(bkUpData.MessageList != null && bkUpData.TalkLogList != null && bkUpData.TalkLogList.Count > 0) {
           Debug.Log("復帰データ反映");
           // Claude takes its system prompt outside the message list, so system entries are
           // removed. ChatGPT needs a system entry at index 0, so a placeholder is inserted, and
@@ -568,7 +568,7 @@ namespace Project.Common {
           bool isResultSystemProm = bkUpData.MessageList.Any(m => m.role == "system");
 
           // Claudeの場合はsystemを取り除く
-          if (isUseClaude || isUseClaudeFB) {
+          if (isUseClaude) {
             if (isResultSystemProm) {
               bkUpData.MessageList.RemoveAll(m => m.role == "system");
             }
@@ -1703,7 +1703,9 @@ namespace Project.Common {
                 AddLog(details);
               } else {
                 string japanese = getFeedbackStringFunc("AI_JP");
-                this.m_talkLogList[m_talkLogList.Count - 1 + this.m_ngwordContinuousNumber].JapaneseText = japanese;
+                if (!isEndlesMode) {
+                  this.m_talkLogList[m_talkLogList.Count - 1 + this.m_ngwordContinuousNumber].JapaneseText = japanese;
+                }
                 this.m_ngwordContinuousNumber = 0;
                 Debug.Log("AIの英文に日本語訳を追加");
                 chatGPTAIPhonemeInfo.translationText = japanese;
