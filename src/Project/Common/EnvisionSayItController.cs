@@ -874,17 +874,17 @@ namespace Project.Common
                 return;
             }
 
-            // In auto mode, focus is treated as recovered even if Julius has not reached Start.
-            // The mic status is changed only when it has.
+            // In auto mode, focus is treated as recovered only once Julius has reached Start.
+            // The mic status is changed at the same time.
             if (IsAutoMode())
             {
                 if (JuliusManager.GetStatus() == JuliusManager.Status.Start)
                 {
                     ChangeMicStatus(MicStatus.auto);
                     m_toggleMenuButton.SetValid(true);
+                    isLostFocus = false;
                 }
 
-                isLostFocus = false;
                 return;
             }
 
@@ -2220,8 +2220,7 @@ namespace Project.Common
             if (!m_isClick)
             {
                 m_isClick = true;
-                // While a scenario popup is open, the click lock stays set and is not released
-                // here.
+                // While a scenario popup is open, the click lock is released at once.
                 if (!m_scenarioManager.IsPopupExist())
                 {
                     if (!PlayData.Instance.IsEnvisionFlag)
@@ -2232,6 +2231,10 @@ namespace Project.Common
                     m_envToRealModeButton.SetActive(false);
                     StartCoroutine(MenuButtonLog(true));
                     StartCoroutine(LogDialog());
+                }
+                else
+                {
+                    m_isClick = false;
                 }
             }
         }
