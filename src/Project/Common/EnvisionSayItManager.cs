@@ -1267,6 +1267,7 @@ namespace Project.Common
                     // 状態管理
                     var inSingleQuote = false; // カンマを含むデータだと、値が"で囲われているので、"の中に入っているかどうか
                     var bef_charket = false; // 一つ前の文字が","かどうか
+                    isParting = false;
                     foreach (var c in row)
                     {
                         if (c == '"')
