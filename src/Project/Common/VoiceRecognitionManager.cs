@@ -1286,7 +1286,7 @@ namespace Project.Common
                     else
                     {
                         // 音声ファイルの再生時間を取得
-                        AudioClip clip = DataManager.Instance.GetSpkngTrAudioClip(questId, 1);
+                        AudioClip clip = DataManager.Instance.GetSpkngTrAudioClip(questId, inCnt);
                         if (clip != null)
                         {
                             playTime = clip.length;
