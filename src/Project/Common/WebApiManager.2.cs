@@ -686,8 +686,12 @@ namespace Project.Common
 						{
 							//api用証明書が正しくないエラー
 							case "-102":
-								isRetry = true;
-								continue;
+								if (retryCount < 6)
+								{
+									isRetry = true;
+									continue;
+								}
+								break;
 							case "-232":
 								m_ReqCnt = 0;
 								string domain = WebApiManager.g_ServerUri;
@@ -697,7 +701,8 @@ namespace Project.Common
 								UnityEngine.Debug.Log("url : " + url);
 								UnityEngine.Debug.Log("stagingData : " + WebApiManager.stagingData);
 								UnityEngine.Debug.Log("url : " + url);
-								break;
+								isRetry = true;
+								continue;
 							//アップデートエラー:クライアント側でアップデートに対応する必要があるエラー
 							case "-202":
 								retButton = false;
