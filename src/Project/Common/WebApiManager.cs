@@ -357,6 +357,7 @@ namespace Project.Common
 			{
 				yield return null;
 			}
+			GameObject.Destroy(groupLoginPopup);
 		}
 
 		#region AccountLogout
