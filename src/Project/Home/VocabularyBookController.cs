@@ -185,7 +185,7 @@ namespace Project.Home
 			//表示
 			m_scrollArea.View.StartAnimGoStop("go_in","st_in");
 			//順次表示処理
-			isStatusCount = 1;
+			isStatusCount = (isCount == 0) ? 1 : 0;
 			isStatus = Status.Init;
 		}
 
@@ -255,6 +255,7 @@ namespace Project.Home
 					if( isCount >= datas.Count)
 					{
 						isStatus = Status.Non;
+						m_serachInputField.interactable = true;
 					}
 					System.GC.Collect();
 				}else
@@ -341,7 +342,7 @@ namespace Project.Home
 				isCount++;
 				if(isCount >= 5000)
 				{
-					isStatusCount = 0;
+					isStatusCount = (int)alphabet;
 					break;
 				}
 			}
@@ -401,7 +402,7 @@ namespace Project.Home
 				isCount++;
 				if(isCount >= 5000)
 				{
-					isStatusCount = 0;
+					isStatusCount = (int)VocabularyData.GetInitials(isSearchWord);
 					break;
 				}
 			}
