@@ -31,10 +31,9 @@ namespace Project.VocabularyGame
             // 1234.
             float tt = inData * 100;
 
-            // Any input of 10000 or more is shown as 9999, which reads as 99.99. Inputs between
-            // 100 and 10000 are not clamped; they keep only their lowest four digits, so 123.45
-            // shows as 23.45.
-            if (inData >= 10000f)
+            // Any input of 100 or more (10000 or more once scaled) is shown as 9999, which reads
+            // as 99.99.
+            if (tt >= 10000f)
             {
                 tt = 9999;
             }
@@ -56,11 +55,14 @@ namespace Project.VocabularyGame
             t = t / 10;
             totalTimeInt1.View.StartAnimGoStop(bb.ToString("00"));
             // A leading zero in the tens cell is hidden, so 5.67 shows as 5.67 rather than 05.67.
-            // Nothing here re-enables that view, so it stays hidden for later calls on this
-            // instance.
+            // The view is shown again whenever the tens digit is nonzero.
             if (bb == 0)
             {
                 totalTimeInt1.View.enabled = false;
+            }
+            else
+            {
+                totalTimeInt1.View.enabled = true;
             }
         }
 
