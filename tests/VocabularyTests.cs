@@ -187,7 +187,8 @@ public class VocabularyTests
         for (int i = 0; i < learned.Length; i++)
         {
             string word = Text("_wordText");
-            var shown = app.Run("tap _answerBtn\nwait 1\nshow");
+            // The first meaning is asked for with a pause during its reveal, then the game goes on.
+            var shown = app.Run(i == 0 ? "tap _answerBtn\ntap _pauseButton\nwait 1\ntap m_okButton\nwait 1\nshow" : "tap _answerBtn\nwait 1\nshow");
             Assert.DoesNotContain("_translationWordText \"\"", shown);
             Assert.Contains("_learnedBtn <button>", shown);
             if (i % 2 == 0) app.Run("swipe _swipeAnimatorHandler " + (learned[i] ? "right" : "left") + "\nwait 2");

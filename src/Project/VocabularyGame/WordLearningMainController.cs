@@ -796,6 +796,8 @@ namespace Project.VocabularyGame
                 yield return null;
             }
 
+            while (_currentGameState == GameState.Pause) { yield return null; }
+
             //演出始め
             _swipeAnimatorHandler.SetIsThinking(false);
 
