@@ -134,6 +134,9 @@ public class VocabularyTests
         Assert.Equal(1, end.lighningCount2);
         Assert.Equal(1, end.lighningCount);
         Assert.Equal(50 + 20, end.lighningScore);
+        // The total adds the fast answers' bonus and the streak's: isComboBase (10) times the streak before each answer.
+        Assert.Equal(expected + 50 + 20 + 10 * (0 + 1 + 2), end.totalScore);
+        Assert.Equal(3, end.comboCount);
         Assert.Equal(3, PlayData.Instance.StudyEnd.correctNum);
         Assert.Equal(2, PlayData.Instance.StudyEnd.medal);
     }

@@ -630,16 +630,10 @@ namespace Project.VocabularyPictureGame {
                     {
                         orgData.Count = 0;
 
-                        // After three wrong answers, later wrong entries are labelled as
-                        // unanswered game over rather than time up.
-                        if (isMiss >= 3) {
-                            awnser = "ゲームオーバー（未回答）";
-                        } else {
-                            // A wrong entry whose real time reached the limit is labelled as time
-                            // up.
-                            if (realTime >= this.limitTime * 1000) {
-                                awnser = DefineText.ANSWER_TEXT_TIMEUP;
-                            }
+                        // A wrong entry whose real time reached the limit is labelled as time
+                        // up.
+                        if (realTime >= this.limitTime * 1000) {
+                            awnser = DefineText.ANSWER_TEXT_TIMEUP;
                         }
                         isMiss++;
                     }
@@ -1008,10 +1002,10 @@ namespace Project.VocabularyPictureGame {
                             Debug.Log("スコアログ 問題 " + context.CurrentQuestionCount + " コンボ回数 " + (context.ComboCount - 1) + " タッチ時間 " + context.TimeGauge.ElapsedTime + " 通常タッチ  タイム補正値 " + timecol + " ベース点数 " + _score + " コンボ点数 " + ((context._vocabularyPictureDataManager.isParameter.isComboBase * context.ComboCount)) + " 総合点数 " + score);
                         }
 
-                        // Only the time-scaled base goes into score; the tier bonus and combo part
-                        // stay in the local score, which is logged but not added to score or
-                        // totalScore here.
+                        // Only the time-scaled base goes into score; the local score with the tier
+                        // bonus and combo part is added to totalScore.
                         context.score += _score;
+                        UpdateScore(score);
 
                             yield return new WaitUntil(() => IsAnimEnd(_animA));
                         UnityEngine.Object.Destroy(_animA);
@@ -1028,14 +1022,13 @@ namespace Project.VocabularyPictureGame {
                         PlayData.Instance.GameResult.orgPlayError[context.CurrentQuestionCount].crrect = true;
                     }
 
-                    // MaxComboCount is updated from the count before this answer's increment, so a
-                    // run that ends the game is one short unless another correct answer follows.
+                    context.ComboCount++;
+
+                    // MaxComboCount is updated from the count after this answer's increment.
                     if (context.MaxComboCount < context.ComboCount)
                     {
                         context.MaxComboCount = context.ComboCount;
                     }
-
-                    context.ComboCount++;
                     // The streak banner appears only from two consecutive correct answers on.
                     if (context.ComboCount >= 2)
                     {
