@@ -138,26 +138,25 @@ public class SayItModalController : Envision_PopupController
         var isPrepareLesson = false;
         switch (data.contentCase)
         {
-            // Case 403 is the only branch that checks the response for null and loads its own
-            // scene; isPrepareLesson is set after that, so the scene choice below can start a
-            // second load.
+            // Case 403 prepares the lesson when the response is present; the scene choice below
+            // loads its scene, as for the other cases.
             case 403:
                 yield return isLessonApiData.LessonStart(data.contentCase, data.contentID, true);
                 if(isLessonApiData.isOrganizationStartResponse != null)
                 {
                     PlayData.Instance.SelectedTrainingType = PlayData.TrainingType.SpeachTraining;
                     PlayData.Instance.isOrganizationCount = 0;
-                    SceneChanger.LoadScene(SceneChanger.Scene.EnvisionTranslation, SceneChanger.TransType.Loading);
                     isPrepareLesson = true;
                 }
 
                 break;
             case 504:
                 yield return isLessonApiData.LessonStart(data.contentCase, data.contentID, true);
+                if (isLessonApiData.isOrganizationStartResponse == null) break;
                 PlayData.Instance.SelectedTrainingType = PlayData.TrainingType.SayIt;
                 PlayData.Instance.SelectedSayItType = PlayData.SayItType.WhatsThis;
                 // The shuffle is skipped while isQuestRandomDebug is set, which keeps question
-                // order fixed; these branches read the response without a null check.
+                // order fixed; a null response leaves isPrepareLesson false.
                 if (!PlayData.Instance.isQuestRandomDebug) isLessonApiData.isOrganizationStartResponse.questionInfo.questionList.Shuffle();
                 // The shuffled list is stored on PlayGameInfo, and the practice scene reads the
                 // questions from there.
@@ -167,6 +166,7 @@ public class SayItModalController : Envision_PopupController
                 break;
             case 505:
                 yield return isLessonApiData.LessonStart(data.contentCase, data.contentID, true);
+                if (isLessonApiData.isOrganizationStartResponse == null) break;
                 PlayData.Instance.SelectedTrainingType = PlayData.TrainingType.SayIt;
                 PlayData.Instance.SelectedSayItType = PlayData.SayItType.Numbers;
                 if (!PlayData.Instance.isQuestRandomDebug) isLessonApiData.isOrganizationStartResponse.questionInfo.questionList.Shuffle();
@@ -176,6 +176,7 @@ public class SayItModalController : Envision_PopupController
                 break;
             case 506:
                 yield return isLessonApiData.LessonStart(data.contentCase, data.contentID, true);
+                if (isLessonApiData.isOrganizationStartResponse == null) break;
                 PlayData.Instance.SelectedTrainingType = PlayData.TrainingType.SayIt;
                 PlayData.Instance.SelectedSayItType = PlayData.SayItType.Pronunciation;
                 if (!PlayData.Instance.isQuestRandomDebug) isLessonApiData.isOrganizationStartResponse.questionInfo.questionList.Shuffle();
@@ -185,6 +186,7 @@ public class SayItModalController : Envision_PopupController
                 break;
             case 507:
                 yield return isLessonApiData.LessonStart(data.contentCase, data.contentID, true);
+                if (isLessonApiData.isOrganizationStartResponse == null) break;
                 PlayData.Instance.SelectedTrainingType = PlayData.TrainingType.SayIt;
                 PlayData.Instance.SelectedSayItType = PlayData.SayItType.GiveExamples;
                 // Cases 507 and 510 force Quiz mode; the other SayIt cases keep whatever mode was
@@ -197,6 +199,7 @@ public class SayItModalController : Envision_PopupController
                 break;
             case 508:
                 yield return isLessonApiData.LessonStart(data.contentCase, data.contentID, true);
+                if (isLessonApiData.isOrganizationStartResponse == null) break;
                 PlayData.Instance.SelectedTrainingType = PlayData.TrainingType.SayIt;
                 PlayData.Instance.SelectedSayItType = PlayData.SayItType.TranslateWords;
                 if (!PlayData.Instance.isQuestRandomDebug) isLessonApiData.isOrganizationStartResponse.questionInfo.questionList.Shuffle();
@@ -206,6 +209,7 @@ public class SayItModalController : Envision_PopupController
 
             case 509:
                 yield return isLessonApiData.LessonStart(data.contentCase, data.contentID, true);
+                if (isLessonApiData.isOrganizationStartResponse == null) break;
                 PlayData.Instance.SelectedTrainingType = PlayData.TrainingType.SayIt;
                 PlayData.Instance.SelectedSayItType = PlayData.SayItType.TranslateSentences;
                 if (!PlayData.Instance.isQuestRandomDebug) isLessonApiData.isOrganizationStartResponse.questionInfo.questionList.Shuffle();
@@ -215,6 +219,7 @@ public class SayItModalController : Envision_PopupController
                 break;
             case 510:
                 yield return isLessonApiData.LessonStart(data.contentCase, data.contentID, true);
+                if (isLessonApiData.isOrganizationStartResponse == null) break;
                 PlayData.Instance.SelectedTrainingType = PlayData.TrainingType.SayIt;
                 PlayData.Instance.SelectedSayItType = PlayData.SayItType.TOEICQuiz;
                 PlayData.Instance.SelectedSayItMode = PlayData.SayItMode.Quiz;
@@ -224,6 +229,7 @@ public class SayItModalController : Envision_PopupController
                 break;
             case 511:
                 yield return isLessonApiData.LessonStart(data.contentCase, data.contentID, true);
+                if (isLessonApiData.isOrganizationStartResponse == null) break;
                 PlayData.Instance.SelectedTrainingType = PlayData.TrainingType.SayIt;
                 PlayData.Instance.SelectedSayItType = PlayData.SayItType.DescribeThePictures;
                 if (!PlayData.Instance.isQuestRandomDebug) isLessonApiData.isOrganizationStartResponse.questionInfo.questionList.Shuffle();
