@@ -165,8 +165,13 @@ public class StudyHomeEnvsionManager : MonoBehaviour
                 AzureSpeechServiceManager.SetSetting();
             }
 
-            // contentList is dereferenced here without the null check used above, so a backup
-            // whose ID matches no content throws before the scene change.
+            // A backup whose ID matches no content stays on the study home instead of resuming.
+            if (contentList == null)
+            {
+                PlayData.Instance.IsAITalkIntermediateReturnStart = false;
+                _isInitLoad = true;
+                yield break;
+            }
             PlayData.Instance.charaIdList = contentList.characterList;
             PlayData.Instance.WriteBackUpCharaData(PlayData.Instance.isAffiliationID, PlayData.Instance.isTeachingMaterialsID, PlayData.Instance.PlayGameInfo.smallItem.id, PlayData.Instance.m_playCharacterNameEn);
             SceneChanger.LoadScene(SceneChanger.Scene.EnvisionAITalk, SceneChanger.TransType.EnvisionTalkStart);
