@@ -510,9 +510,9 @@ public class SutdyHomeLessonListController : MonoBehaviour
             {
                 sp = bandIndex[i + 1];
             }
-            else if (bandIndex.Count == 1)
+            else if (bandIndex.Count == 1 || bandIndex[0] != 0)
             {
-                sp = bandIndex[i];
+                sp = bandIndex[i] - bef;
             }
             else if (i + 1 < bandIndex.Count)
             {
