@@ -96,7 +96,7 @@ public class SwipeAnimatorHandler : MonoBehaviour, IPointerUpHandler, IBeginDrag
 
     public void OnEndDrag(PointerEventData eventData)
     {
-        if (_isPush || _isThinking) return;
+        if (_isPush || _isAnimating || _isThinking) return;
 
         // Commit only when the value reached the cap, since UpdateSwipeAnimation clamps it to
         // exactly animationOccurrenceValue.
@@ -227,6 +227,8 @@ public class SwipeAnimatorHandler : MonoBehaviour, IPointerUpHandler, IBeginDrag
 
         // Cancel is sent before _isHeld clears, so listeners reset before a new drag can commit.
         OnSwipeDetected?.Invoke(SwipeDirection.Cancel);
+
+        _eventTrigger.enabled = true;
 
         _isHeld = false;
     }
