@@ -286,16 +286,16 @@ public class TeachingMaterialListContentController : MonoBehaviour
             {
                 m_envUnitContentLayoutGroup.spacing += openCloseSpd;
                 // Sizes the outer rect each frame from the last unit's local y, so the panel grows
-                // as the spacing widens. This needs SetUnitList to have set
-                // unitContentLastIndexRectTransform; with zero units it stays null.
-                m_envRect.sizeDelta = new Vector2(sizeDelta.x, sizeDelta.y + -unitContentLastIndexRectTransform.localPosition.y);
+                // as the spacing widens. SetUnitList sets unitContentLastIndexRectTransform; with
+                // zero units it stays null and no offset is added.
+                m_envRect.sizeDelta = new Vector2(sizeDelta.x, sizeDelta.y + LastUnitOffset());
                 if (m_envUnitContentLayoutGroup.spacing > maxSpace)
                 {
                     m_envUnitContentLayoutGroup.spacing = maxSpace;
                     // Final height correction that scales with the unit count, for example 5 units
                     // give -38 + 5*6 = -8 extra pixels.
                     int addSpace = ((-38) + (unitContentNum * 6));
-                    m_envRect.sizeDelta = new Vector2(sizeDelta.x, sizeDelta.y + -unitContentLastIndexRectTransform.localPosition.y + addSpace);
+                    m_envRect.sizeDelta = new Vector2(sizeDelta.x, sizeDelta.y + LastUnitOffset() + addSpace);
                     // The parent list is rebuilt and contentUpdateAction is called so that the
                     // rows below and the scroll area take the new height.
                     verticalLayoutGroup.CalculateLayoutInputVertical();
@@ -380,7 +380,7 @@ public class TeachingMaterialListContentController : MonoBehaviour
             for (int i = 0; i < 1000; i++)
             {
                 m_envUnitContentLayoutGroup.spacing -= openCloseSpd;
-                m_envRect.sizeDelta = new Vector2(sizeDelta.x, sizeDelta.y + -unitContentLastIndexRectTransform.localPosition.y);
+                m_envRect.sizeDelta = new Vector2(sizeDelta.x, sizeDelta.y + LastUnitOffset());
                 if (m_envUnitContentLayoutGroup.spacing < minSpace)
                 {
                     m_envUnitContentLayoutGroup.spacing = minSpace;
@@ -414,6 +414,11 @@ public class TeachingMaterialListContentController : MonoBehaviour
 
         if (m_okAction != null)
             m_okAction();
+    }
+
+    private float LastUnitOffset()
+    {
+        return unitContentLastIndexRectTransform != null ? -unitContentLastIndexRectTransform.localPosition.y : 0f;
     }
 
     /// <summary>
