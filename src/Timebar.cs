@@ -49,7 +49,7 @@ public class Timebar : MonoBehaviour
         }
 
         //時間を減らす
-        time = time - Time.deltaTime;
+        time = Mathf.Max(0f, time - Time.deltaTime);
 
         //時間に合わせてマスク要素の長さを調整
         maskObj.GetComponent<RectTransform>().sizeDelta = new Vector2(resetMaskObjWidth * (time / resetTime), (maskObj.GetComponent<RectTransform>().sizeDelta.y));
