@@ -75,8 +75,8 @@ public class VocabularyPicturePortalmodalController : Envision_PopupController
         int contentId = data.smallItem.id;
         yield return isLessonApiData.LessonStart(orgCase, contentId, true);
 
-        // A null response means the start call failed; cancelling goes home, but isPush is already
-        // true, so CancelAction returns straight away and no scene loads.
+        // A null response means the start call failed; isPush is cleared so that cancelling goes
+        // home.
         if (isLessonApiData.isOrganizationStartResponse != null)
         {
             PlayData.Instance.SelectedMiniGameType = PlayData.MiniGameType.Lightning;
@@ -84,6 +84,7 @@ public class VocabularyPicturePortalmodalController : Envision_PopupController
         }
         else
         {
+            isPush = false;
             CancelAction();
         }
     }
@@ -93,8 +94,7 @@ public class VocabularyPicturePortalmodalController : Envision_PopupController
     /// </summary>
     private void CancelAction()
     {
-        // Guards against pressing twice and against a call from OKAction after it has already set
-        // isPush.
+        // Guards against pressing twice and against a press after OKAction has already started.
         if (isPush)
         {
             return;
