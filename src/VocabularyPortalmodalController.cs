@@ -75,8 +75,7 @@ public class VocabularyPortalmodalController :　Envision_PopupController
         int contentId = data.smallItem.id;
         yield return isLessonApiData.LessonStart(orgCase, contentId, true);
 
-        // If the start failed, CancelAction is called, but it sees isPush already true and
-        // returns, so the screen stays as it is.
+        // If the start failed, the guard is cleared and CancelAction returns to the study home.
         if (isLessonApiData.isOrganizationStartResponse != null)
         {
             PlayData.Instance.SelectedMiniGameType = PlayData.MiniGameType.Lightning;
@@ -84,6 +83,7 @@ public class VocabularyPortalmodalController :　Envision_PopupController
         }
         else
         {
+            isPush = false;
             CancelAction();
         }
     }
