@@ -49,7 +49,7 @@ public class VoiceSaveCapacityManager : MonoBehaviour
         // Commas are already replaced here because the list file splits each line on ',' and
         // expects exactly two fields.
         FileInfo file = new FileInfo(cacheAudioPath + "/" + voiceFileName);
-        if (file == null || file.Length == 0)
+        if (file == null || !file.Exists || file.Length == 0)
         {
             // The stream opened above must be closed on this early return, otherwise the list file
             // stays locked for the next open.
