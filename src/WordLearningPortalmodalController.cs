@@ -173,8 +173,8 @@ public class WordLearningPortalmodalController : Envision_PopupController
 	private IEnumerator OKAction()
 	{
 		// One shared flag guards both OK and Cancel, so only the first tap starts a scene change;
-		// a failed start then reaches CancelAction with the flag already set and returns without
-		// changing scene.
+		// a failed start clears the flag before taking the cancel path, so that path still
+		// changes scene.
 		if (isPush) yield break;
 		isPush = true;
 		var courseID = (int)PlayData.Instance.PlayGameInfo.isOrgCase;
@@ -190,6 +190,7 @@ public class WordLearningPortalmodalController : Envision_PopupController
 		}
 		else
 		{
+			isPush = false;
 			CancelAction();
 		}
 	}
