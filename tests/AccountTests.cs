@@ -1,7 +1,7 @@
 using Project.Common;
 using Xunit;
 
-/// <summary>J01–J04, J10: logins, the saved account, the terms, QR codes, and the web API's error handling.</summary>
+/// <summary>Logins, the saved account, the terms, QR codes, and the web API's error handling.</summary>
 public class AccountTests
 {
     const string ToLoginPanel = "wait 3\ntap _idPasswordLoginButton\nwait 3\n";

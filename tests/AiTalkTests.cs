@@ -14,7 +14,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// J17–J21: the AI conversation started from its popup, held turn by turn with feedback to its end, resumed after
+/// The AI conversation started from its popup, held turn by turn with feedback to its end, resumed after
 /// the app was closed, its log, and quitting, retrying and cancelling it with the ticket given back; and the rules
 /// they rest on (the medal and score of the end, the tickets, the backup, an NG word's turn, the CLAUDE type's
 /// request signing and reply parsing).
@@ -51,7 +51,7 @@ public class AiTalkTests
     static List<ScenarioData.ScenarioDetails> Log => PlayData.Instance.m_talkLogList;
 
     [Fact]
-    public void J17_ThePopupShowsTheCharacterAsksTheAgeAndOkSpendsATicketAndOpensTheTalk()
+    public void ThePopupShowsTheCharacterAsksTheAgeAndOkSpendsATicketAndOpensTheTalk()
     {
         using var app = new App(withServer: true);
         app.Server.State.SetPaid("S0001", true);
@@ -92,7 +92,7 @@ public class AiTalkTests
     }
 
     [Fact]
-    public void J18_TwoTurnsWithFeedbackToTheEndWithItsScoreAndMedal()
+    public void TwoTurnsWithFeedbackToTheEndWithItsScoreAndMedal()
     {
         using var app = AtStudyHome();
         app.Run(OpenTalk2 + "tap m_ok\nwait 10");
@@ -134,7 +134,7 @@ public class AiTalkTests
     }
 
     [Fact]
-    public void J19_ATalkLeftAfterTwoTurnsResumesWithItsLogAndCountAfterTheAppIsOpenedAgain()
+    public void ATalkLeftAfterTwoTurnsResumesWithItsLogAndCountAfterTheAppIsOpenedAgain()
     {
         string device = Path.Combine(Path.GetTempPath(), "app-tests", Guid.NewGuid().ToString("N"));
         using var server = StandInServer.Start();
@@ -171,7 +171,7 @@ public class AiTalkTests
     }
 
     [Fact]
-    public void J20_TheLogShowsEachLineWithItsScoresAndAdviceAndReplaysTheVoices()
+    public void TheLogShowsEachLineWithItsScoresAndAdviceAndReplaysTheVoices()
     {
         using var app = AtStudyHome();
         app.Run(OpenTalk3 + "tap m_ok\nwait 10\nsay I like playing tennis after school\nwait 8");
@@ -216,7 +216,7 @@ public class AiTalkTests
     }
 
     [Fact]
-    public void J21_RetryAfterFailedExchangesQuitKeepsTheTalkAndCancelGivesTheTicketBack()
+    public void RetryAfterFailedExchangesQuitKeepsTheTalkAndCancelGivesTheTicketBack()
     {
         using var app = AtStudyHome();
         app.Run(OpenTalk3 + "tap m_ok\nwait 10");

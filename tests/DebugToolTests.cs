@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J31: the debug build's tools on the practice screen: the score edit and the recogniser's level edit.</summary>
+/// <summary>The debug build's tools on the practice screen: the score edit and the recogniser's level edit.</summary>
 public class DebugToolTests
 {
     const string LogIn = "wait 3\ntap _idPasswordLoginButton\nwait 3\ntype _loginIdField S0001\ntype _passwordField pass1234\ntap _loginButton\nwait 2\ntap OkButton\nwait 1\ntap m_okButton\nwait 4\n";
@@ -12,7 +12,7 @@ public class DebugToolTests
     static string Text(string name) => GameObject.Find(name).GetComponent<Text>().text;
 
     [Fact]
-    public void J31_ScoreEditAndRecogniserLevelEditOpenOnTheTranslationInADebugBuild()
+    public void ScoreEditAndRecogniserLevelEditOpenOnTheTranslationInADebugBuild()
     {
         UnityEngine.Debug.isDebugBuild = true;
         try
@@ -51,7 +51,7 @@ public class DebugToolTests
     }
 
     [Fact]
-    public void J31_QuickStartPlaysTheVocabularyGameOnItsFixedContent()
+    public void QuickStartPlaysTheVocabularyGameOnItsFixedContent()
     {
         using var app = new App();
         app.Run("wait 3\nload VocabularyGameStart\nwait 4");

@@ -2,7 +2,7 @@ using Project.OrganizationRegist;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J33, J34: the letter-writing strokes and the camera picker of the QR screen.</summary>
+/// <summary>The letter-writing strokes and the camera picker of the QR screen.</summary>
 public class DeviceScreenTests
 {
     [Fact]

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J30: the shop-interior view of the general user's home, of the owner's shop or a friend's.</summary>
+/// <summary>The shop-interior view of the general user's home, of the owner's shop or a friend's.</summary>
 public class HomeTests
 {
     static string Text(string name) => GameObject.Find(name).GetComponent<Text>().text;
@@ -26,7 +26,7 @@ public class HomeTests
     }
 
     [Fact]
-    public void J30_OwnersViewShowsTheShopAndBackPutsTheRoomBackInViewModeAtHome()
+    public void OwnersViewShowsTheShopAndBackPutsTheRoomBackInViewModeAtHome()
     {
         using var app = AtHome();
         PlayData.Instance.isStoreNo = 12;

@@ -4,7 +4,7 @@ using System.Linq;
 using Project.Common;
 using Xunit;
 
-/// <summary>J07 support menu, J08 subscription, J09 profile, J11 help slides: the study home's my page and its "?".</summary>
+/// <summary>Support menu, subscription, profile, help slides: the study home's my page and its "?".</summary>
 public class MenuTests
 {
     static string LogIn(string id, string password) =>

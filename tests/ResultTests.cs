@@ -8,7 +8,7 @@ using Xunit;
 using static Project.Common.WebApiManager;
 
 /// <summary>
-/// J25 the result screen: a lesson ending on it and its buttons, a word of a game's list heard again; the rules
+/// The result screen: a lesson ending on it and its buttons, a word of a game's list heard again; the rules
 /// it rests on (the medal, message and rate of each page kind, the AI conversation's scores, the next content).
 /// </summary>
 public class ResultTests

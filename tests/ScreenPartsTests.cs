@@ -7,7 +7,7 @@ using Xunit;
 using static Project.Common.WebApiManager;
 
 /// <summary>
-/// J35: the screen parts the screens carry (the practice letterbox's scaling, the story header's retire button, the
+/// The screen parts the screens carry (the practice letterbox's scaling, the story header's retire button, the
 /// news's fold-open notice) and the older study home's quest list (its cells, the press a scroll cancels, the mode
 /// cell's tab) and time gauge, which no screen builds now: a test makes them as their owner would.
 /// </summary>
@@ -29,7 +29,7 @@ public class ScreenPartsTests
     static ViewBase View(string name) => GameObject.Find(name).GetComponent<UguiInfoComponent>().View;
 
     [Fact]
-    public void J35_TranslationLetterboxIsStretchedToTheCanvasReferenceSize()
+    public void TranslationLetterboxIsStretchedToTheCanvasReferenceSize()
     {
         using var app = AtStudyHome();
         app.Run("tap _closeButton\nwait 1\ntap Lesson1\nwait 2\ntap Content1/_button\nwait 3\ntap m_okButton\nwait 5");
@@ -39,7 +39,7 @@ public class ScreenPartsTests
     }
 
     [Fact]
-    public void J35_StoryHeaderButtonOpensOneStudyRetireScreen()
+    public void StoryHeaderButtonOpensOneStudyRetireScreen()
     {
         using var app = AtStudyHome();
         app.Run("load Story\nwait 3\ntap HeaderButton\nwait 1\ntap HeaderButton\nwait 1");
@@ -49,7 +49,7 @@ public class ScreenPartsTests
     }
 
     [Fact]
-    public void J35_NewsNoticeFoldsOpenAndShutAndIgnoresTapsWhileMoving()
+    public void NewsNoticeFoldsOpenAndShutAndIgnoresTapsWhileMoving()
     {
         using var app = AtStudyHome();
         var row = GameObject.Find("_newsPrefab(Clone)");
@@ -65,7 +65,7 @@ public class ScreenPartsTests
     }
 
     [Fact]
-    public void J35_OlderQuestListCellsShowTheirRowAndHandItBackWhenTapped()
+    public void OlderQuestListCellsShowTheirRowAndHandItBackWhenTapped()
     {
         using var app = new App();
         app.Run("wait 3");
@@ -99,7 +99,7 @@ public class ScreenPartsTests
     }
 
     [Fact]
-    public void J35_APressOnAListCellIsCancelledOnlyWhenTheListScrollsPastTheBoundary()
+    public void APressOnAListCellIsCancelledOnlyWhenTheListScrollsPastTheBoundary()
     {
         using var app = new App();
         app.Run("wait 3");
@@ -121,7 +121,7 @@ public class ScreenPartsTests
     }
 
     [Fact]
-    public void J35_ModeCellOpensItsTabWhileHeldUnlessHidden()
+    public void ModeCellOpensItsTabWhileHeldUnlessHidden()
     {
         using var app = new App();
         app.Run("wait 3");
@@ -147,7 +147,7 @@ public class ScreenPartsTests
     }
 
     [Fact]
-    public void J35_TimebarShrinksWithTheTimeLeftAndChangesSpriteNearTheEnd()
+    public void TimebarShrinksWithTheTimeLeftAndChangesSpriteNearTheEnd()
     {
         using var app = new App();
         app.Run("wait 3");

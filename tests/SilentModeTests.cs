@@ -4,7 +4,7 @@ using Project.Common;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J32: the lesson popups' silent-mode warning with its speaker test and "don't show again"; the Android
+/// <summary>The lesson popups' silent-mode warning with its speaker test and "don't show again"; the Android
 /// alarm-stream player and the version code, through the Java bridge.</summary>
 public class SilentModeTests
 {
@@ -14,7 +14,7 @@ public class SilentModeTests
     static bool Shown(string name) => GameObject.Find(name) != null;
 
     [Fact]
-    public void J32_WarningPlaysTheSpeakerTestAndDontShowAgainHidesItOnTheNextPopup()
+    public void WarningPlaysTheSpeakerTestAndDontShowAgainHidesItOnTheNextPopup()
     {
         using var app = new App(withServer: true);
         app.Server.State.SetPaid("S0001", true);

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// J12–J16: the speaking lessons played from the lesson list (start popup, translation, reading, the practice
+/// The speaking lessons played from the lesson list (start popup, translation, reading, the practice
 /// screen's controls, the lesson's end), and the rules they rest on (an attempt's score and letters, the
 /// results the end reports, the older screens' push-to-talk).
 /// </summary>
@@ -47,7 +47,7 @@ public class SpeakingTests
     static bool Shown(string name) => GameObject.Find(name) != null;
 
     [Fact]
-    public void J12_PopupShowsTheLessonItsModeAndCountAndCancelGoesBack()
+    public void PopupShowsTheLessonItsModeAndCountAndCancelGoesBack()
     {
         using var app = AtLesson(1);
         var words = app.Run("tap Content1/_button\nwait 3\nshow");
@@ -68,7 +68,7 @@ public class SpeakingTests
     }
 
     [Fact]
-    public void J13_TranslationIsJudgedRightAndWrongQuestionByQuestionToItsEnd()
+    public void TranslationIsJudgedRightAndWrongQuestionByQuestionToItsEnd()
     {
         using var app = AtLesson(1);
         Start(app, 1);
@@ -107,7 +107,7 @@ public class SpeakingTests
     }
 
     [Fact]
-    public void J14_ReadingGoesSentenceBySentenceToItsEnd()
+    public void ReadingGoesSentenceBySentenceToItsEnd()
     {
         using var app = AtLesson(1);
         Start(app, 3);
@@ -130,7 +130,7 @@ public class SpeakingTests
     }
 
     [Fact]
-    public void J15_MicModeSwitchIsSavedAndPushToTalkReRecordHearAndQuitWork()
+    public void MicModeSwitchIsSavedAndPushToTalkReRecordHearAndQuitWork()
     {
         using var app = AtLesson(1);
         Start(app, 1);
@@ -173,7 +173,7 @@ public class SpeakingTests
     }
 
     [Fact]
-    public void J16_TheEndReportsEachQuestionsResultAndTheServerWorksOutTheStudyEnd()
+    public void TheEndReportsEachQuestionsResultAndTheServerWorksOutTheStudyEnd()
     {
         using var app = AtLesson(2);
         Start(app, 1);

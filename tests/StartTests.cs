@@ -1,7 +1,7 @@
 using Project.Common;
 using Xunit;
 
-/// <summary>J01: the start, the title screen and scene changes with each transition.</summary>
+/// <summary>The start, the title screen and scene changes with each transition.</summary>
 public class StartTests
 {
     [Fact]

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J29: a story played line by line to its end, or given up part-way; the server hears which.</summary>
+/// <summary>A story played line by line to its end, or given up part-way; the server hears which.</summary>
 public class StoryTests
 {
     const string LogIn = "wait 3\ntap _idPasswordLoginButton\nwait 3\ntype _loginIdField S0001\ntype _passwordField pass1234\ntap _loginButton\nwait 2\ntap OkButton\nwait 1\ntap m_okButton\nwait 4\n";
@@ -21,7 +21,7 @@ public class StoryTests
     }
 
     [Fact]
-    public void J29_StoryPlaysEachLineAndItsEndIsSentBeforeTheResult()
+    public void StoryPlaysEachLineAndItsEndIsSentBeforeTheResult()
     {
         using var app = AtStory();
         Assert.Equal("Emmy", Text("_nameText"));
@@ -38,7 +38,7 @@ public class StoryTests
     }
 
     [Fact]
-    public void J29_RetireKeepsThePartOnTheServerAndGoesHome_AMissingStoryGoesHomeToo()
+    public void RetireKeepsThePartOnTheServerAndGoesHome_AMissingStoryGoesHomeToo()
     {
         using var app = AtStory();
         app.Run("tap _nextButton\nwait 1\ntap _retireButton\nwait 4");

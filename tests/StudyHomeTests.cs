@@ -1,6 +1,6 @@
 using Xunit;
 
-/// <summary>J05, J06: the materials and their units, the paid-account check, the study home's lessons.</summary>
+/// <summary>The materials and their units, the paid-account check, the study home's lessons.</summary>
 public class StudyHomeTests
 {
     /// <summary>Logs in with the ID/password account and agrees to the terms: the material list shows.</summary>

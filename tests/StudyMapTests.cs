@@ -4,7 +4,7 @@ using Project.Home;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J28: the study map's rates, worked out by the server from the learner's results.</summary>
+/// <summary>The study map's rates, worked out by the server from the learner's results.</summary>
 public class StudyMapTests
 {
     [Fact]

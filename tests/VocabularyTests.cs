@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J22 the picture game, J23 the word cards, J24 the vocabulary game, J26 the vocabulary book.</summary>
+/// <summary>The picture game, the word cards, the vocabulary game, the vocabulary book.</summary>
 public class VocabularyTests
 {
     /// <summary>Logs in with a paid account (the unit's download needs it) and opens the unit: its study home.</summary>
@@ -34,7 +34,7 @@ public class VocabularyTests
 
     static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
 
-    // ---- J22: the picture game ----
+    // ---- the picture game ----
 
     static VocabularyPictureGameButtonController PictureGame => GameObject.Find("VocabularyPictureGame").GetComponent<VocabularyPictureGameButtonController>();
 
@@ -160,7 +160,7 @@ public class VocabularyTests
         Assert.Null(ProgressOf(app, 5005));
     }
 
-    // ---- J23: the word cards ----
+    // ---- the word cards ----
 
     [Fact]
     public void WordCardsInPracticeModeShowTheMeaningOnAskAndEndWithTheLearnedOnes()
@@ -219,7 +219,7 @@ public class VocabularyTests
         Assert.True(PlayData.Instance.GameResult.orgPlayError.Count(r => r.crrect) == 1);
     }
 
-    // ---- J24: the vocabulary game ----
+    // ---- the vocabulary game ----
 
     /// <summary>The card showing a text, or (right false) one not showing it.</summary>
     static string TextCard(string text, bool right)
@@ -271,7 +271,7 @@ public class VocabularyTests
         Assert.Equal(2, PlayData.Instance.MiniGameEnd.comboCount);
     }
 
-    // ---- J26: the vocabulary book ----
+    // ---- the vocabulary book ----
 
     static App AtVocabularyBook()
     {

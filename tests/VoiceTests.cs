@@ -6,7 +6,7 @@ using Project.Common;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J8 hear a line, J9 the voice cache, the recogniser and the speech-to-text API.</summary>
+/// <summary>Hear a line, the voice cache, the recogniser and the speech-to-text API.</summary>
 public class VoiceTests
 {
     const string LogIn = "wait 3\ntap _idPasswordLoginButton\nwait 3\ntype _loginIdField S0001\ntype _passwordField pass1234\ntap _loginButton\nwait 2\n";
