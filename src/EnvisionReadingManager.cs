@@ -666,8 +666,6 @@ public class EnvisionReadingManager : EnvisionSayItManager
                     }
                     else
                     {
-                        // As in the debug branch, this lookup passes inCnt as the second
-                        // argument.
                         AudioClip audioClip = DataManager.Instance.GetSpkngTrAudioClip(questId, inCnt);
                         if (audioClip != null)
                         {

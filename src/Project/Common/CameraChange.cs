@@ -33,8 +33,8 @@ namespace Project.Common
         /// <param name="devices"></param>
         public void Open(string[] devices,System.Action<string> changeCameraAction = null,string selectDevaiceName = "")
         {
-            // Buttons are rebuilt only when the device count changes. Otherwise the existing
-            // buttons are reused and just relabelled.
+            // Buttons are rebuilt on the first open and when the device count changes. Otherwise
+            // the existing buttons are reused and just relabelled.
             if(_cameraDeviceList.Count == 0 || _cameraDeviceList.Count != devices.Length)
             {
                 var check = 0;
