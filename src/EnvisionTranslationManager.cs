@@ -127,10 +127,6 @@ public class EnvisionTranslationManager : EnvisionSayItManager
             // except inside the fifth field (index 4).
             List<List<string>> csvDatas = new List<List<string>>(); // csvの中身を入れるリスト;
             StringReader reader = new StringReader(csv_TextAsset.text);
-            // This flag is declared outside the line loop and reset at the start of each line.
-            // After the first quote seen in a line's fifth field, every later quote in that
-            // field is handled by the "kept as text" branch.
-            bool isCommaExist = false;
             while (reader.Peek() > -1)
             {
                 var lines = reader.ReadLine().ToCharArray();
@@ -139,7 +135,9 @@ public class EnvisionTranslationManager : EnvisionSayItManager
                 var tmpData = new List<string>(); // 1行の情報を一時保存するリスト
                 bool isIndoubleQuotes = false;
                 bool isCommaExistCheck = false;
-                isCommaExist = false;
+                // After the first quote seen in this line's fifth field, every later quote in that
+                // field is handled by the "kept as text" branch.
+                bool isCommaExist = false;
                 foreach (char word in lines)
                 {
                     if (word == '"') //「""」の間に「,」が入っているかを判定

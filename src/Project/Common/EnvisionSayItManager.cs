@@ -1253,8 +1253,6 @@ namespace Project.Common
                 // 行（\r\nの部分）を取得した単位で、改行（\n）部分をStringに置き換える
                 StringReader textFileRead = new StringReader(csv.text);
 
-                // 見出し情報の'"'を読み込まなくするためのフラグ
-                bool isParting = false;
                 // Hand-rolled CSV split. A comma inside double quotes stays in the value. The
                 // fifth column (index 4) has its own quote rule, so a quote followed by a comma
                 // closes that column.
@@ -1267,7 +1265,8 @@ namespace Project.Common
                     // 状態管理
                     var inSingleQuote = false; // カンマを含むデータだと、値が"で囲われているので、"の中に入っているかどうか
                     var bef_charket = false; // 一つ前の文字が","かどうか
-                    isParting = false;
+                    // 見出し情報の'"'を読み込まなくするためのフラグ
+                    bool isParting = false;
                     foreach (var c in row)
                     {
                         if (c == '"')

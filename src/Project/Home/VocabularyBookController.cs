@@ -161,6 +161,7 @@ namespace Project.Home
 
 			var datas = VocabularyManager.Instance.GetData()[VocabularyData.AlphabetData.A];
 			isCount = 0;
+			isStatusCount = 0;
 			for (int i = 0; i < datas.Count; i++)
 			{
 				isReuseScrollRect.AddItemDataOnly(datas[i]);
@@ -170,7 +171,6 @@ namespace Project.Home
 				// large list.
 				if(isCount >= 5000)
 				{
-					isStatusCount = 0;
 					break;
 				}
 			}
@@ -185,7 +185,6 @@ namespace Project.Home
 			//表示
 			m_scrollArea.View.StartAnimGoStop("go_in","st_in");
 			//順次表示処理
-			isStatusCount = (isCount == 0) ? 1 : 0;
 			isStatus = Status.Init;
 		}
 
@@ -342,7 +341,6 @@ namespace Project.Home
 				isCount++;
 				if(isCount >= 5000)
 				{
-					isStatusCount = (int)alphabet;
 					break;
 				}
 			}
@@ -402,7 +400,6 @@ namespace Project.Home
 				isCount++;
 				if(isCount >= 5000)
 				{
-					isStatusCount = (int)VocabularyData.GetInitials(isSearchWord);
 					break;
 				}
 			}

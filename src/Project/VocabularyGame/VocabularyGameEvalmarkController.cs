@@ -56,14 +56,7 @@ namespace Project.VocabularyGame
             totalTimeInt1.View.StartAnimGoStop(bb.ToString("00"));
             // A leading zero in the tens cell is hidden, so 5.67 shows as 5.67 rather than 05.67.
             // The view is shown again whenever the tens digit is nonzero.
-            if (bb == 0)
-            {
-                totalTimeInt1.View.enabled = false;
-            }
-            else
-            {
-                totalTimeInt1.View.enabled = true;
-            }
+            totalTimeInt1.View.enabled = bb != 0;
         }
 
         //一度になん回答えたか
