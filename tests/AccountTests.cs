@@ -29,6 +29,20 @@ public class AccountTests
     }
 
     [Fact]
+    public void NewVersionPopupsStoreButtonOpensTheStoreAndTheLoginGoesOn()
+    {
+        string data = System.IO.Path.GetTempFileName();
+        System.IO.File.WriteAllText(data, System.IO.File.ReadAllText(StandIn.Server.StandInServer.DefaultDataFile).Replace("\"minAppVersion\": 0", "\"minAppVersion\": 99999999"));
+        using var server = StandIn.Server.StandInServer.Start(dataFile: data);
+        using var app = new App(server: server);
+        Assert.Contains("ストアへ", app.Run(ToLoginPanel + LogIn("S0001", "pass1234") + "show"));
+        var shown = app.Run("tap m_okButton\nwait 1\nshow");
+        Assert.Contains("market://details?id=" + UnityEngine.Application.identifier, UnityEngine.Application.OpenedUrls);
+        Assert.DoesNotContain("ストアへ", shown);
+        Assert.Contains("団体登録完了", shown);
+    }
+
+    [Fact]
     public void WrongPasswordAndEmptyFieldAreRefused()
     {
         using var app = new App(withServer: true);

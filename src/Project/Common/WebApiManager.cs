@@ -263,8 +263,8 @@ namespace Project.Common
 				bool retButton = false;
 				bool isStore = false;
 
-				// The flow blocks on this popup until either button is pressed. Only the cancel
-				// path releases the popup here.
+				// The flow blocks on this popup until either button is pressed. Either button releases
+				// the popup; the store button then opens the app's page in the store.
 				if (webApiLoginRespons.newVerFlg == 1)
 				{
 					GameObject requestDeviceLinkSubmitPopup = PopupManager.GetEnvision_OkCancelSmallBluePopup();
@@ -277,6 +277,7 @@ namespace Project.Common
 					{
 						retButton = true;
 						isStore = true;
+						PopupManager.ReleasePopupEnvision_OkcancelBlueSmall();
 					}, () =>
 					{
 						retButton = true;
@@ -290,6 +291,10 @@ namespace Project.Common
 						yield return null;
 					}
 
+					if (isStore)
+					{
+						Application.OpenURL("market://details?id=" + Application.identifier);
+					}
 				}
 			}
 
