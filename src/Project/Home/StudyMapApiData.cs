@@ -24,8 +24,8 @@ namespace Project.Home
 		/// </summary>
 		public Dictionary<string, List<StudyChartMediumItem>> mediumStackDict = new Dictionary<string, List<StudyChartMediumItem>>();
 		/// <summary>
-		/// Keyed by contentsId and subContentsId joined with no separator, for example 1 and 2 give
-		/// "12".
+		/// Keyed by contentsId and subContentsId joined with an underscore, for example 1 and 2 give
+		/// "1_2", so that 1 and 12 and 11 and 2 keep their own lists.
 		/// </summary>
 		public Dictionary<string, List<StudyChartSmallItem>> smallStackDict = new Dictionary<string, List<StudyChartSmallItem>>();
 
@@ -150,7 +150,7 @@ namespace Project.Home
 				smallItemList = new List<StudyChartSmallItem>();
 				smallItemList.AddRange(res.smallItemList);
 				// Same rule as Medium: a repeated key throws on Add until Major clears the cache.
-				smallStackDict.Add(string.Format("{0}{1}", contentsId, subContentsId), smallItemList);
+				smallStackDict.Add(string.Format("{0}_{1}", contentsId, subContentsId), smallItemList);
 			}
 		}
 	}
