@@ -217,6 +217,13 @@ public class VocabularyTests
         app.Run("swipe _swipeAnimatorHandler right\nwait 2");
         Assert.Equal("2", Text("_questionCurrentNumber"));
         Assert.True(PlayData.Instance.GameResult.orgPlayError.Count(r => r.crrect) == 1);
+
+        // When the end's tally fails, the error is shown and the pause still quits the game.
+        app.Server.State.FailNext("/api/minigame/end2_org", -10010, "tally failed");
+        for (int i = 0; i < 4; i++) app.Run("swipe _swipeAnimatorHandler right\nwait 2");
+        Assert.Contains("tally failed", app.Run("wait 1\nshow"));
+        app.Run("tap m_okButton\nwait 1\ntap _pauseButton\nwait 1\ntap m_cancelButton\nwait 3");
+        Assert.Equal("StudyHome", app.Scene);
     }
 
     // ---- the vocabulary game ----

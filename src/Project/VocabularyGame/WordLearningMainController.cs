@@ -730,11 +730,15 @@ namespace Project.VocabularyGame
                 yield return _isMiniGameApiData.MiniGameEnd2ORG();
 
                 // The scene moves to the results only when the tally call succeeds; otherwise the
-                // learner stays on this screen.
+                // learner stays on this screen, where the pause button works again to quit.
                 if (_isMiniGameApiData.isSuccess)
                 {
                     Release();
                     SceneChanger.LoadScene(SceneChanger.Scene.ResultORG, SceneChanger.TransType.Loading);
+                }
+                else
+                {
+                    _currentGameState = GameState.Play;
                 }
             }
         }
