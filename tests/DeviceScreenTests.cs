@@ -11,9 +11,17 @@ public class DeviceScreenTests
         using var app = new App();
         var picker = app.Run("wait 3\ntap _qrLoginButton\nwait 3\ntap _cameraButton\nwait 1\nshow");
         Assert.Contains("\"Front Camera\"", picker);
-        app.Run("tap Camera(Clone)\nwait 1\ntap Camera(Clone)\nwait 1");
-        Assert.Equal("Front Camera", Object.FindObjectOfType<QRReaderController>()._deviceName);
+        // A landscape camera on a panel wider than tall: the preview keeps the camera's aspect and covers the panel.
+        ((RectTransform)Object.FindObjectOfType<QRReaderController>().transform).sizeDelta = new Vector2(800, 600);
+        CameraFeed.Show(new Color32[160 * 90], 160, 90);
+        try { app.Run("tap Camera(Clone)\nwait 1\ntap Camera(Clone)\nwait 1"); }
+        finally { CameraFeed.Clear(); }
+        var reader = Object.FindObjectOfType<QRReaderController>();
+        Assert.Equal("Front Camera", reader._deviceName);
         Assert.Single(Object.FindObjectsOfType<QRReaderController>());
+        var preview = reader.GetComponentInChildren<UnityEngine.UI.RawImage>().rectTransform.sizeDelta;
+        Assert.Equal(160f / 90f, preview.x / preview.y, 3);
+        Assert.True(preview.x >= 800 && preview.y >= 600);
     }
 
     [Fact]

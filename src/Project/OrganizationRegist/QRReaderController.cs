@@ -121,11 +121,12 @@ public class QRReaderController : MonoBehaviour
 		// 800x600 panel gives a factor of 600/720 and a size of about 1067x600.
 		var imageSize = new Vector2(webCam.width, webCam.height) * (size.y / cameraWidth);
 		// If the scaled height is below the panel width, it is raised to the panel width and the
-		// width is recomputed from the ratio so the rotated image still covers the panel.
+		// width is recomputed from the ratio, the longer side for a landscape texture, so the image
+		// keeps its aspect and the rotated image still covers the panel.
 		if (imageSize.y < size.x)
 		{
 			imageSize.y = size.x;
-			imageSize.x = imageSize.y * cameraRatio;
+			imageSize.x = webCam.width > webCam.height ? imageSize.y / cameraRatio : imageSize.y * cameraRatio;
 		}
 		m_rawImage.rectTransform.sizeDelta = imageSize;
 		m_rawImage.texture = webCam;
