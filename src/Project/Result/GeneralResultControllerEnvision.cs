@@ -1214,8 +1214,9 @@ namespace Project.Result
             }
 
             // The rate is floored, so 7 of 9 correct gives 77.7 and shows "77". Keep the float
-            // casts: integer division would give 0 for every score below 100%.
-            int rate = Mathf.FloorToInt(((float)answer / (float)questions) * 100f );
+            // casts: integer division would give 0 for every score below 100%. With no questions
+            // the rate is 0: 0/0 is NaN, whose cast to int differs by processor.
+            int rate = questions > 0 ? Mathf.FloorToInt(((float)answer / (float)questions) * 100f ) : 0;
             _achievementRate.text = rate.ToString();
 
             var achievementRatePos = _achievementRate.gameObject.transform.localPosition;
