@@ -278,6 +278,19 @@ public class VocabularyTests
         Assert.Equal(2, PlayData.Instance.MiniGameEnd.comboCount);
     }
 
+    [Fact]
+    public void VocabularyGameWhoseEndFailsShowsTheErrorAndCanBeQuit()
+    {
+        using var app = AtLesson();
+        app.Run("tap Content7/_button\nwait 3\ntap m_okButton\nwait 4");
+        app.Server.State.FailNext("/api/minigame/end2_org", -10010, "tally failed");
+        string Meaning() => Meanings.Single(m => m.word == Text("wordText")).meaning;
+        for (int i = 0; i < 3; i++) app.Run("tap " + TextCard(Meaning(), false) + "\nwait 3");
+        Assert.Contains("tally failed", app.Run("wait 1\nshow"));
+        app.Run("tap m_okButton\nwait 1\ntap PauseButton\nwait 1\ntap m_okButton\nwait 3");
+        Assert.Equal("StudyHome", app.Scene);
+    }
+
     // ---- the vocabulary book ----
 
     static App AtVocabularyBook()

@@ -327,7 +327,7 @@ namespace Project.LightningGame
             CurrentQuestionCount++;
         }
 
-        /// <summary>Reports the game's end and goes to the result; on a failure the game stays on this screen.</summary>
+        /// <summary>Reports the game's end and goes to the result; on a failure the game stays on this screen, where the pause can quit it.</summary>
         private IEnumerator EndConnect()
         {
             List<OrgPlayError> records = PlayData.Instance.GameResult.orgPlayError;
@@ -370,6 +370,8 @@ namespace Project.LightningGame
             }
             if (!_miniGameApiData.isSuccess)
             {
+                _state = GameState.Main;
+                PauseButton.interactable = true;
                 yield break;
             }
 
