@@ -114,19 +114,17 @@ public class QRReaderController : MonoBehaviour
 		// Treats the shorter side as the width whatever the orientation, because the preview is
 		// rotated in Update by videoRotationAngle.
 		float cameraWidth = Mathf.Min(webCam.width, webCam.height);
-		float cameraHeight = Mathf.Max(webCam.width, webCam.height);
-		var cameraRatio = cameraWidth / cameraHeight;
 
 		// Scales the shorter side to the panel height. For example, a 1280x720 camera on an
 		// 800x600 panel gives a factor of 600/720 and a size of about 1067x600.
 		var imageSize = new Vector2(webCam.width, webCam.height) * (size.y / cameraWidth);
 		// If the scaled height is below the panel width, it is raised to the panel width and the
-		// width is recomputed from the ratio, the longer side for a landscape texture, so the image
-		// keeps its aspect and the rotated image still covers the panel.
+		// width is recomputed from the texture's own aspect, so the image keeps its shape and the
+		// rotated image still covers the panel.
 		if (imageSize.y < size.x)
 		{
 			imageSize.y = size.x;
-			imageSize.x = webCam.width > webCam.height ? imageSize.y / cameraRatio : imageSize.y * cameraRatio;
+			imageSize.x = imageSize.y * webCam.width / webCam.height;
 		}
 		m_rawImage.rectTransform.sizeDelta = imageSize;
 		m_rawImage.texture = webCam;
